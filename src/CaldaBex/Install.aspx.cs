@@ -1,0 +1,100 @@
+using CaldaBex.BLL;
+using CaldaBex.Common;
+using CaldaBex.Common.Utils;
+using CaldaBex.Data;
+using CaldaBex.Models;
+using System;
+using System.Text;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+
+namespace CaldaBex {
+    public class Install : System.Web.UI.Page {
+        protected HtmlForm postForm;
+        protected TextBox admUid;
+        protected TextBox admPwd;
+        protected TextBox admNick;
+        protected TextBox admMail;
+        protected Button btnInstall;
+        protected Label msg;
+
+        protected void Page_Load(object sender, EventArgs e) {
+            if(IsPostBack == false) {
+            }
+        }
+
+        protected void btnInstall_Click(object sender, EventArgs e) {
+            try {
+
+                if(string.IsNullOrWhiteSpace(admUid.Text) == true || string.IsNullOrWhiteSpace(admPwd.Text) == true || string.IsNullOrWhiteSpace(admNick.Text) == true || string.IsNullOrWhiteSpace(admMail.Text) == true) {
+                    this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"请输入配置信息！\");self.location.href='" + Request.FilePath + "'", true);
+                    return;
+                }
+
+                string[] sqlLines = System.IO.File.ReadAllLines(this.Server.MapPath("~/Data/DbMain.edmx.sql"));
+
+                using(DbMainContainer db = new DbMainContainer()) {
+
+                    using(var dbCxtTran = db.Database.BeginTransaction()) {
+                        try {
+
+                            StringBuilder line = new StringBuilder();
+                            foreach(string item in sqlLines) {
+                                if(string.IsNullOrWhiteSpace(item) == false) {
+                                    if(item.StartsWith("--") == false) {
+                                        if(item.ToUpper() == "GO") {
+                                            if(string.IsNullOrWhiteSpace(line.ToString()) == false) {
+                                                db.Database.ExecuteSqlCommand(line.ToString());
+                                            }
+                                            line = new StringBuilder();
+                                        } else {
+                                            line.AppendLine(item);
+                                        }
+
+                                    }
+                                }
+                            }
+
+                            dbCxtTran.Commit();
+                        } catch(Exception ex) {
+                            dbCxtTran.Rollback();
+                            this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + ex.Message + "\");self.location.href='" + Request.FilePath + "'", true);
+                            return;
+                        }
+                    }
+
+                    db.TbSys.Add(new TbSys() {
+                        Ver = SysPar.SysDbVer
+                    });
+                    db.SaveChanges();
+                }
+
+                //初始配置信息
+                using(BLLSetting bll = new BLLSetting()) {
+                    bll.SaveSetting("", "", true, true, 15, 20, 10, 12, 15, 15, 0, 1, "", 0, "", "", "", "", 1, null);
+                    bll.SaveTheme("Default");
+                }
+
+                //添加管理员
+                using(BLLUser bll = new BLLUser()) {
+                    var rel = bll.Register(admUid.Text, admMail.Text, admNick.Text, admPwd.Text, admPwd.Text, false);
+                    if(rel.IsSuccess == true) {
+                        TbUser user = rel.ResultModel;
+                        bll.UpdateUserSwitch(user.Guid, true, true, false);
+                    } else {
+                        this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + FormatUtil.HtmlEncode(rel.Message) + "\");self.location.href='" + Request.FilePath + "'", true);
+                        return;
+                    }
+                }
+
+                this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"成功安装了系统！请尽快删除此文件！！\");self.location.href='./'", true);
+                return;
+
+            } catch(Exception ex) {
+                this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + FormatUtil.HtmlEncode(ex.Message) + "\");self.location.href='" + Request.FilePath + "'", true);
+            }
+        }
+    }
+}
