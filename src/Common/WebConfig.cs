@@ -1,0 +1,18 @@
+using System.Configuration;
+
+namespace CaldaBex.Common
+{
+    /// <summary>
+    /// Web.config 里的网站参数
+    /// </summary>
+    public static class WebConfig
+    {
+        /// <summary>
+        /// 登录 Cookie 的名称（appSettings：CookieKey）
+        /// </summary>
+        public static string CookieKey
+        {
+            get { return ConfigurationManager.AppSettings["CookieKey"]; }
+        }
+    }
+}
