@@ -70,7 +70,7 @@ namespace CaldaBex {
                                         }
                                     }
 
-                                    db.Database.ExecuteSqlCommand("UPDATE [dbo].[TbSys] SET [Ver] = " + item + "");
+                                    db.Database.ExecuteSqlCommand("UPDATE [TbSys] SET [Ver] = " + item + "");
 
                                     dbCxtTran.Commit();
                                 } catch(Exception ex) {

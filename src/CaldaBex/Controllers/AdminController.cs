@@ -23,7 +23,7 @@ namespace CaldaBex.Controllers
 
         public AdminController()
         {
-            _adminClassList = new BLLClass().SelectClass().ResultModel;
+            _adminClassList = new BLLClass().SelectClass(null).ResultModel;
 
             ViewBag.Navs = new List<AdminMainNavItem>() 
             {
@@ -54,9 +54,9 @@ namespace CaldaBex.Controllers
                     CssClass = "icon ico_page", 
                     LinkNavs = new List<AdminLinkNavItem>() 
                     {
-                        new AdminLinkNavItem() { Name = "添加主题", Link = Paths.AdminTopicPost() },
+                        new AdminLinkNavItem() { Name = "添加主题", Link = Paths.AdminTopicPost(null) },
                         new AdminLinkNavItem() { Name = "主题管理", Link = Paths.AdminTopicList } ,
-                        new AdminLinkNavItem() { Name = "添加单页", Link = Paths.AdminPagePost() } ,
+                        new AdminLinkNavItem() { Name = "添加单页", Link = Paths.AdminPagePost(null) } ,
                         new AdminLinkNavItem() { Name = "单页管理", Link = Paths.AdminPageList } 
                     }
                 },
@@ -252,7 +252,7 @@ namespace CaldaBex.Controllers
                         }
                         else
                         {
-                            tag = bll.GetTag(new Guid(guid)).ResultModel;
+                            tag = bll.GetTag(new Guid(guid), null).ResultModel;
                         }
                         return View(AdminTheme("Tag"), new M_AdminTag()
                             {
@@ -848,7 +848,7 @@ namespace CaldaBex.Controllers
                                 var deleteCount = 0;
                                 foreach (var item in guids)
                                 {
-                                    var deleteResult = bll.DeleteTopic(new Guid(item));
+                                    var deleteResult = bll.DeleteTopic(new Guid(item), null);
                                     if (deleteResult.IsSuccess)
                                     {
                                         deleteCount += deleteResult.ResultModel;
@@ -893,7 +893,7 @@ namespace CaldaBex.Controllers
                     TbTopic topName = null;
                     if (!string.IsNullOrWhiteSpace(par))
                     {
-                        topName = bll.GetTopic(new Guid(par)).ResultModel;
+                        topName = bll.GetTopic(new Guid(par), null).ResultModel;
                     }
                     if (topName == null)
                     {

@@ -17,7 +17,7 @@ namespace CaldaBex.Controllers {
 		/// </summary>
 		public UserController() {
 			if (!this.Switch.IsLogin)
-				HttpContext.Current.Response.Redirect(this.Paths.Login);
+				System.Web.HttpContext.Current.Response.Redirect(this.Paths.Login);
 
 		}
 
