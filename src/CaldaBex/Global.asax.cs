@@ -34,6 +34,10 @@ namespace CaldaBex {
         }
 
         protected void Application_Error(object sender, EventArgs e) {
+            //Mono 下构造函数里的 Response.Redirect 结束请求时，MVC 把 ThreadAbortException 包装为错误；清除错误，保留跳转
+            if(Server.GetLastError().GetBaseException() is System.Threading.ThreadAbortException) {
+                Server.ClearError();
+            }
         }
 
         protected void Session_End(object sender, EventArgs e) {

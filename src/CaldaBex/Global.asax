@@ -1,0 +1,1 @@
+<%@ Application Inherits="CaldaBex.Global" Language="C#" %>
