@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace CaldaBex.Tests
+{
+    /// <summary>S1 Install.aspx and S2 Update.aspx.</summary>
+    public class SetupTests
+    {
+        [Fact]
+        public async Task InstallCreatesSiteThenRefusesSecondInstallAndEmptyFields()
+        {
+            Assert.Contains("成功安装了系统", Site.Installed);
+            Assert.Equal(141008001L, Site.Scalar("SELECT Ver FROM TbSys"));
+            Assert.Equal("Default", Site.Scalar("SELECT CfgValue FROM TbSetting WHERE CfgKey = 'Theme'"));
+            Assert.Equal(1L, Site.Scalar("SELECT IsAdmin FROM TbUser WHERE Username = 'admin'"));
+
+            var b = new Browser();
+            var again = await b.PostWebForm("/Install.aspx", "btnInstall", new Dictionary<string, string>
+            {
+                ["admUid"] = "other", ["admPwd"] = "x123456", ["admNick"] = "其他", ["admMail"] = "other@example.com"
+            });
+            Assert.Contains("already exists", again.Body);
+            Assert.Equal(1L, Site.Scalar("SELECT COUNT(*) FROM TbUser"));
+
+            var empty = await b.PostWebForm("/Install.aspx", "btnInstall", new Dictionary<string, string>
+            {
+                ["admUid"] = "other", ["admPwd"] = "", ["admNick"] = "其他", ["admMail"] = "other@example.com"
+            });
+            Assert.Contains("请输入配置信息", empty.Body);
+        }
+
+        [Fact]
+        public async Task OldDatabaseIsSentToUpdateAndRaised()
+        {
+            Assert.Contains("成功安装了系统", Site.Installed);
+            var b = new Browser();
+
+            var current = await b.PostWebForm("/Update.aspx", "btnUpdate", new Dictionary<string, string>());
+            Assert.Equal(HttpStatusCode.Found, current.Status);
+            Assert.Equal(Site.Url + "/", current.Location);
+
+            // an older database, and the site restarted (it checks the version once per start)
+            Site.Execute("UPDATE TbSys SET Ver = 140915002");
+            File.SetLastWriteTimeUtc(Path.Combine(Site.Folder, "Web.config"), DateTime.UtcNow);
+            Page home = null;
+            for (int i = 0; i < 60; i++)
+            {
+                home = await b.Get("/etapi/check?topic=x");
+                if (home.Status == HttpStatusCode.Found) break;
+                await Task.Delay(1000);
+            }
+            Assert.Equal(Site.Url + "/Update.aspx", home.Location);
+
+            var raised = await b.PostWebForm("/Update.aspx", "btnUpdate", new Dictionary<string, string>());
+            Assert.Contains("您系统的数据库已成功升级了", raised.Body);
+            Assert.Equal(141008001L, Site.Scalar("SELECT Ver FROM TbSys"));
+            Assert.Equal("[no]", (await b.Get("/etapi/check?topic=x")).Body);
+        }
+    }
+}
