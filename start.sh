@@ -31,6 +31,9 @@ http {
     scgi_temp_path $RUN/tmp/scgi;
     server {
         listen 127.0.0.1:$PORT;
+        # 与 IIS 的默认规则一样，不对外提供数据库、程序集、源码和视图文件
+        location ~* ^/(App_Data|bin|obj)/ { return 404; }
+        location ~* \\.(cshtml|config|cs|csproj)\$ { return 404; }
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param PATH_INFO "";

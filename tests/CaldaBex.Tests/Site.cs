@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -56,6 +57,66 @@ namespace CaldaBex.Tests
             using var cmd = c.CreateCommand();
             cmd.CommandText = sql;
             cmd.ExecuteNonQuery();
+        }
+
+        /// <summary>The visible text of a page, tags removed.</summary>
+        public static string Text(string html) =>
+            WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(html, "<(script|style)[^>]*>.*?</\\1>", "", RegexOptions.Singleline), "<[^>]+>", " "));
+
+        static int serial;
+
+        /// <summary>A name not used before in this run (letters and digits, starts with a letter).</summary>
+        public static string Unique(string prefix) => prefix + Interlocked.Increment(ref serial) + DateTime.Now.ToString("ssfff");
+
+        /// <summary>The administrator, logged in through the admin login form.</summary>
+        public static async Task<Browser> Admin()
+        {
+            Assert.Contains("成功安装了系统", Installed);
+            var b = new Browser();
+            var r = await b.Post("/admin/login", new Dictionary<string, string> { ["uid"] = AdminUid, ["pwd"] = AdminPwd });
+            Assert.Equal(HttpStatusCode.Found, r.Status);
+            return b;
+        }
+
+        /// <summary>A new member registered through the register form (and so logged in); unless told otherwise,
+        /// its PostEnableTime (now + RegPostMinute) is set back so that it may post at once.</summary>
+        public static async Task<Browser> Member(string username, string password = "pass1234", bool canPostNow = true)
+        {
+            Assert.Contains("成功安装了系统", Installed);
+            var b = new Browser();
+            var r = await b.Post("/home/reg", new Dictionary<string, string>
+            {
+                ["username"] = username, ["email"] = username + "@example.com", ["nickname"] = username,
+                ["password"] = password, ["chkpassword"] = password
+            });
+            Assert.Contains("注册成功", r.Body);
+            if (canPostNow) Execute($"UPDATE TbUser SET PostEnableTime = '2000-01-01 00:00:00' WHERE Username = '{username}'");
+            return b;
+        }
+
+        /// <summary>A new class made through the admin class form; returns its Guid.</summary>
+        public static async Task<string> NewClass(Browser admin, string local, int limitPoints = 0)
+        {
+            var r = await admin.Post("/admin/class", new Dictionary<string, string>
+            {
+                ["ClassInfo.Guid"] = Guid.Empty.ToString(), ["ClassInfo.Name"] = "类别" + local, ["ClassInfo.Local"] = local,
+                ["ClassInfo.PageSize"] = "20", ["ClassInfo.IsShow"] = "true", ["ClassInfo.IsUserPost"] = "true",
+                ["ClassInfo.IsPostReview"] = "true", ["ClassInfo.LimitPoints"] = limitPoints.ToString()
+            });
+            Assert.Contains("类别已成功增加", r.Body);
+            return (string)Scalar($"SELECT Guid FROM TbClass WHERE Local = '{local}'");
+        }
+
+        /// <summary>A new topic posted through the admin topic form; returns its Guid.</summary>
+        public static async Task<string> NewTopic(Browser admin, string classGuid, string title, string content = "这是一段足够长的主题内容，用来满足内容长度的要求。", int pointsPrice = 0)
+        {
+            var r = await admin.Post("/admin/topicpost", new Dictionary<string, string>
+            {
+                ["TopicInfo.Guid"] = Guid.Empty.ToString(), ["TopicInfo.ClassGuid"] = classGuid, ["TopicInfo.Topic"] = title,
+                ["TopicInfo.Content"] = content, ["TopicInfo.GoldsPrice"] = "0", ["TopicInfo.PointsPrice"] = pointsPrice.ToString()
+            });
+            Assert.Contains("成功发表了主题", r.Body);
+            return (string)Scalar($"SELECT Guid FROM TbTopic WHERE Topic = '{title}'");
         }
     }
 
