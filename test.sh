@@ -8,7 +8,7 @@ PORT=${TEST_PORT:-18080}
 SMTP_PORT=${TEST_SMTP_PORT:-18025}
 WORK=$(mktemp -d /tmp/caldabex-test.XXXXXX)
 SITE=$WORK/site
-mkdir -p "$SITE" "$WORK/mail"
+mkdir -p "$SITE"
 cp -a src/CaldaBex/. "$SITE/"
 rm -rf "$SITE/obj" "$SITE/App_Data" "$SITE/Content/Uploads" "$SITE/Content/Faces"
 

@@ -24,7 +24,7 @@ namespace CaldaBex.Tests
                 ["admUid"] = "other", ["admPwd"] = "x123456", ["admNick"] = "其他", ["admMail"] = "other@example.com"
             });
             Assert.Contains("already exists", again.Body);
-            Assert.Equal(1L, Site.Scalar("SELECT COUNT(*) FROM TbUser"));
+            Assert.Equal(0L, Site.Scalar("SELECT COUNT(*) FROM TbUser WHERE Username = 'other'"));
 
             var empty = await b.PostWebForm("/Install.aspx", "btnInstall", new Dictionary<string, string>
             {

@@ -63,6 +63,13 @@ namespace CaldaBex.Tests
         public static string Text(string html) =>
             WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(html, "<(script|style)[^>]*>.*?</\\1>", "", RegexOptions.Singleline), "<[^>]+>", " "));
 
+        /// <summary>The visible text of the page's own part (the layout's menus and lists left out).</summary>
+        public static string Main(string html)
+        {
+            int start = html.IndexOf("<div id=\"main\">"), end = html.IndexOf("<div id=\"side\">");
+            return Text(start >= 0 && end > start ? html.Substring(start, end - start) : html);
+        }
+
         static int serial;
 
         /// <summary>A name not used before in this run (letters and digits, starts with a letter).</summary>
@@ -105,6 +112,26 @@ namespace CaldaBex.Tests
             });
             Assert.Contains("类别已成功增加", r.Body);
             return (string)Scalar($"SELECT Guid FROM TbClass WHERE Local = '{local}'");
+        }
+
+        /// <summary>The settings as Install.aspx saves them.</summary>
+        public static readonly Dictionary<string, string> InstallSettings = new Dictionary<string, string>
+        {
+            ["name"] = "", ["intro"] = "", ["topicVerify"] = "on", ["replyVerify"] = "on", ["topicMinLength"] = "15",
+            ["topicContentMinLength"] = "20", ["replyContentMinLength"] = "10", ["topicPageSize"] = "12", ["replyPageSize"] = "15",
+            ["globalLastNumber"] = "15", ["TopicPostPoints"] = "0", ["editTimeHours"] = "1", ["mailServerHost"] = "",
+            ["mailServerPort"] = "0", ["mailServerUid"] = "", ["mailServerPwd"] = "", ["mailServerFrom"] = "",
+            ["regMailContent"] = "", ["regPostMinute"] = "1"
+        };
+
+        /// <summary>Saves the install settings with some changed through the admin settings form (null: as installed).</summary>
+        public static async Task SaveSettings(Browser admin, IDictionary<string, string> changes = null)
+        {
+            var form = new MultipartFormDataContent();
+            foreach (var f in InstallSettings)
+                form.Add(new StringContent(changes != null && changes.ContainsKey(f.Key) ? changes[f.Key] : f.Value), f.Key);
+            var r = await admin.Send("/admin/setting", form);
+            Assert.Contains("成功保存了系统配置", r.Body);
         }
 
         /// <summary>A new topic posted through the admin topic form; returns its Guid.</summary>
@@ -154,6 +181,10 @@ namespace CaldaBex.Tests
 
         public async Task<Page> Post(string path, IDictionary<string, string> fields) =>
             await Read(await client.PostAsync(path, new FormUrlEncodedContent(fields)));
+
+        public async Task<Page> Send(string path, HttpContent content) => await Read(await client.PostAsync(path, content));
+
+        public async Task<byte[]> Bytes(string path) => await client.GetByteArrayAsync(path);
 
         /// <summary>Opens a Web Forms page and presses its button with the given fields.</summary>
         public async Task<Page> PostWebForm(string path, string button, IDictionary<string, string> fields)
