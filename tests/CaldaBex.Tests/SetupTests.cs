@@ -47,11 +47,11 @@ namespace CaldaBex.Tests
             Site.Execute("UPDATE TbSys SET Ver = 140915002");
             File.SetLastWriteTimeUtc(Path.Combine(Site.Folder, "Web.config"), DateTime.UtcNow);
             Page home = null;
-            for (int i = 0; i < 60; i++)
+            for (int i = 0; i < 60 && home?.Status != HttpStatusCode.Found; i++)
             {
-                home = await b.Get("/etapi/check?topic=x");
-                if (home.Status == HttpStatusCode.Found) break;
                 await Task.Delay(1000);
+                try { home = await b.Get("/etapi/check?topic=x"); }
+                catch (System.Net.Http.HttpRequestException) { } // a request cut off while the site restarts
             }
             Assert.Equal(Site.Url + "/Update.aspx", home.Location);
 
