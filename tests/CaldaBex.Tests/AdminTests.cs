@@ -165,11 +165,7 @@ namespace CaldaBex.Tests
                 await Site.NewClass(admin, local);
                 var name = Site.Unique("lm");
                 await Site.Member(name);
-                var posted = await new Browser().Post("/etapi/datapost", new Dictionary<string, string>
-                {
-                    ["topic"] = Title("等级"), ["content"] = Content, ["username"] = name, ["password"] = "pass1234", ["classGuid"] = local
-                });
-                Assert.Equal("1[ok]", posted.Body);
+                await Site.MemberTopic(name, local, Title("等级"));
                 Assert.Equal(7L, Site.Scalar($"SELECT Points FROM TbUser WHERE Username = '{name}'"));
                 Assert.Equal("高手" + key, Site.Scalar($"SELECT LevelName FROM TbUser WHERE Username = '{name}'"));
 
@@ -238,11 +234,7 @@ namespace CaldaBex.Tests
             var cls = Site.Unique("uac");
             await Site.NewClass(admin, cls);
             var title = Title("用户");
-            Assert.Equal("1[ok]", (await new Browser().Post("/etapi/datapost", new Dictionary<string, string>
-            {
-                ["topic"] = title, ["content"] = Content, ["username"] = name, ["password"] = "pass1234", ["classGuid"] = cls
-            })).Body);
-            var topic = (string)Site.Scalar($"SELECT Guid FROM TbTopic WHERE Topic = '{title}'");
+            var topic = await Site.MemberTopic(name, cls, title);
             Assert.Equal(Site.Url + "/user/fav", (await admin.Get("/user/fav?guid=" + topic)).Location);
 
             var edited = await PostWithFile(admin, "/admin/userpost", new Dictionary<string, string>

@@ -114,6 +114,18 @@ namespace CaldaBex.Tests
             return (string)Scalar($"SELECT Guid FROM TbClass WHERE Local = '{local}'");
         }
 
+        /// <summary>A topic of a member, posted through the remote posting API (no captcha there); returns its Guid.</summary>
+        public static async Task<string> MemberTopic(string username, string classLocal, string title)
+        {
+            var r = await new Browser().Post("/etapi/datapost", new Dictionary<string, string>
+            {
+                ["topic"] = title, ["content"] = "会员通过远程接口发表的内容，长度已经超过二十个字。", ["username"] = username,
+                ["password"] = "pass1234", ["classGuid"] = classLocal
+            });
+            Assert.Equal("1[ok]", r.Body);
+            return (string)Scalar($"SELECT Guid FROM TbTopic WHERE Topic = '{title}'");
+        }
+
         /// <summary>The settings as Install.aspx saves them.</summary>
         public static readonly Dictionary<string, string> InstallSettings = new Dictionary<string, string>
         {

@@ -18,15 +18,6 @@ namespace CaldaBex.Tests
             return d;
         }
 
-        /// <summary>A topic of a member, posted through the remote posting API (no captcha there); returns its Guid.</summary>
-        static async Task<string> MemberTopic(string username, string classLocal, string title)
-        {
-            var r = await new Browser().Post("/etapi/datapost", Form("topic", title, "content", "会员通过远程接口发表的内容，长度已经超过二十个字。",
-                "username", username, "password", "pass1234", "classGuid", classLocal));
-            Assert.Equal("1[ok]", r.Body);
-            return (string)Site.Scalar($"SELECT Guid FROM TbTopic WHERE Topic = '{title}'");
-        }
-
         [Fact]
         public async Task MemberPagesRedirectToLoginWhenNotLoggedIn()
         {
@@ -165,7 +156,7 @@ namespace CaldaBex.Tests
             var author = Site.Unique("uf");
             var a = await Site.Member(author);
             var title = Site.Unique("U5我的主题") + "的标题文字";
-            var topic = await MemberTopic(author, local, title);
+            var topic = await Site.MemberTopic(author, local, title);
 
             var list = await a.Get("/user/topiclist");
             Assert.Contains(title, Site.Main(list.Body));
@@ -222,7 +213,7 @@ namespace CaldaBex.Tests
 
             // edit: the member's own topic shows its values; a wrong captcha changes nothing; another member is refused
             var own = Site.Unique("U6旧主题") + "的标题文字";
-            var topic = await MemberTopic(name, local, own);
+            var topic = await Site.MemberTopic(name, local, own);
             var edit = await m.Get("/user/topicpost/" + topic);
             Assert.Contains($"name=\"TopicInfo.Guid\" value=\"{topic}\"", edit.Body);
             Assert.Contains($"value=\"{own}\"", edit.Body);
@@ -246,8 +237,8 @@ namespace CaldaBex.Tests
             var author = Site.Unique("uk");
             var a = await Site.Member(author);
             var title = Site.Unique("U7付费主题") + "的标题文字";
-            var topic = await MemberTopic(author, local, title);
-            var free = await MemberTopic(author, local, Site.Unique("U7免费主题") + "的标题文字");
+            var topic = await Site.MemberTopic(author, local, title);
+            var free = await Site.MemberTopic(author, local, Site.Unique("U7免费主题") + "的标题文字");
             Site.Execute($"UPDATE TbTopic SET GoldsPrice = 2, PointsPrice = 5 WHERE Guid = '{topic}'");
 
             var buyer = Site.Unique("ul");
