@@ -122,7 +122,7 @@ namespace CaldaBex.BLL
                 }
 
                 cookies.Add("USERNAME", uid);
-                cookies.Add("PASSWORD", pwd);
+                cookies.Add("PASSWORD", user.Password);
             }
 
             CookieUtil.Set(WebConfig.CookieKey, cookies);
@@ -136,7 +136,8 @@ namespace CaldaBex.BLL
         /// <summary>
         /// 本站登录
         /// </summary>
-        public BLLResult<TbUser> Login(string uid, string pwd)
+        /// <param name="isCookie">pwd 是否为登录 Cookie 里保存的密码散列</param>
+        public BLLResult<TbUser> Login(string uid, string pwd, bool isCookie = false)
         {
             BLLResult<TbUser> result = new BLLResult<TbUser>();
 
@@ -154,7 +155,7 @@ namespace CaldaBex.BLL
                 return result;
             }
 
-            if (!PasswordUtil.CheckPassword(user.Password, pwd))
+            if (isCookie ? pwd != user.Password : !PasswordUtil.CheckPassword(user.Password, pwd))
             {
                 result.Message = "密码错误，请核对，您是否按下了大写键？";
                 return result;
@@ -198,7 +199,7 @@ namespace CaldaBex.BLL
             }
 
             cookies.Add("USERNAME", uid);
-            cookies.Add("PASSWORD", pwd);
+            cookies.Add("PASSWORD", user.Password);
 
             CookieUtil.Set(WebConfig.CookieKey, cookies);
 

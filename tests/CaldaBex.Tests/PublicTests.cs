@@ -61,7 +61,10 @@ namespace CaldaBex.Tests
         {
             var name = Site.Unique("reg");
             var b = new Browser();
-            Assert.Contains("恭喜，用户 " + name + " 注册成功", (await b.Post("/home/reg", RegForm(name))).Body);
+            var reg = await b.Post("/home/reg", RegForm(name));
+            Assert.Contains("恭喜，用户 " + name + " 注册成功", reg.Body);
+            Assert.Contains("USERNAME=" + name, reg.SetCookie);
+            Assert.DoesNotContain("pass1234", reg.SetCookie);
             Assert.Contains("欢迎您，" + name, Site.Text((await b.Get("/")).Body));
 
             var v = new Browser();

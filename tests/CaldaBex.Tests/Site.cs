@@ -164,6 +164,7 @@ namespace CaldaBex.Tests
         public HttpStatusCode Status;
         public string Location;
         public string Body;
+        public string SetCookie;
     }
 
     /// <summary>
@@ -186,6 +187,7 @@ namespace CaldaBex.Tests
         {
             Status = r.StatusCode,
             Location = r.Headers.Location?.ToString(),
+            SetCookie = string.Join("\n", r.Headers.TryGetValues("Set-Cookie", out var cookies) ? cookies : new string[0]),
             Body = await r.Content.ReadAsStringAsync()
         };
 

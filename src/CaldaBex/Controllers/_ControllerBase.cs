@@ -212,7 +212,7 @@ namespace CaldaBex.Controllers {
 			Dictionary<string, string> cookieDic =  CookieUtil.Get(WebConfig.CookieKey);
 			if (cookieDic.ContainsKey("USERNAME") && cookieDic.ContainsKey("PASSWORD"))
 			{
-			    BLLResult<TbUser> bllLogin = new BLLUser().Login(cookieDic["USERNAME"], cookieDic["PASSWORD"]);
+			    BLLResult<TbUser> bllLogin = new BLLUser().Login(cookieDic["USERNAME"], cookieDic["PASSWORD"], true);
 			    if (bllLogin.IsSuccess)
 			    {
 			        LoginUser = bllLogin.ResultModel;

@@ -5,10 +5,15 @@ using System.Text;
 namespace CaldaBex.Common.Utils
 {
     /// <summary>
-    /// 密码工具（加盐 SHA256 单向散列，保存为“盐:散列”）
+    /// 密码工具（加盐 PBKDF2-SHA256 单向散列，保存为“盐:迭代次数:散列”；早先保存的“盐:散列”为一次 SHA256，仍可核对）
     /// </summary>
     public static class PasswordUtil
     {
+        /// <summary>
+        /// PBKDF2 迭代次数
+        /// </summary>
+        private const int Iterations = 10000;
+
         /// <summary>
         /// 密码加密
         /// </summary>
@@ -20,7 +25,7 @@ namespace CaldaBex.Common.Utils
                 rng.GetBytes(salt);
             }
             string saltHex = BitConverter.ToString(salt).Replace("-", "");
-            return saltHex + ":" + Hash(saltHex, pwd);
+            return saltHex + ":" + Iterations + ":" + Hash(saltHex, pwd, Iterations);
         }
 
         /// <summary>
@@ -30,7 +35,20 @@ namespace CaldaBex.Common.Utils
         {
             if (string.IsNullOrEmpty(stored) || pwd == null) { return false; }
             string[] parts = stored.Split(':');
+            int iterations;
+            if (parts.Length == 3)
+            {
+                return int.TryParse(parts[1], out iterations) && parts[2] == Hash(parts[0], pwd, iterations);
+            }
             return parts.Length == 2 && parts[1] == Hash(parts[0], pwd);
+        }
+
+        private static string Hash(string salt, string pwd, int iterations)
+        {
+            using (var kdf = new Rfc2898DeriveBytes(pwd, Encoding.UTF8.GetBytes(salt), iterations, HashAlgorithmName.SHA256))
+            {
+                return BitConverter.ToString(kdf.GetBytes(32)).Replace("-", "");
+            }
         }
 
         private static string Hash(string salt, string pwd)
