@@ -584,6 +584,13 @@ namespace CaldaBex.BLL
                 return result;
             }
 
+            //只有发表者与管理员可修改
+            if (msg.UserGuid != usr.Guid && !usr.IsAdmin)
+            {
+                result.Message = "此信息不属于您";
+                return result;
+            }
+
             //检索主题字数下限
             int tMinl = Cfg.GetInt(SettingConfigValue.TopicMinLength);
             //标题最大长度

@@ -667,7 +667,7 @@ namespace CaldaBex.BLL
                 return result;
             }
 
-            TbRemind remind = DB.TbRemind.SingleOrDefault(w => w.Guid == guid);
+            TbRemind remind = DB.TbRemind.SingleOrDefault(w => w.Guid == guid && w.ToUserGuid == user.Guid);
 
             if (remind == null)
             {
@@ -700,7 +700,7 @@ namespace CaldaBex.BLL
                 return result;
             }
 
-            TbRemind remind = DB.TbRemind.SingleOrDefault(w => w.Guid == guid);
+            TbRemind remind = DB.TbRemind.SingleOrDefault(w => w.Guid == guid && w.ToUserGuid == user.Guid);
 
             if (remind == null)
             {

@@ -142,6 +142,9 @@ namespace CaldaBex.Tests
             Assert.Contains("[已读]", Site.Main(page.Body));
             Assert.Contains($"href=\"{Site.Url}/user/remind?delGuid={remind}\"", page.Body);
 
+            var other = await Site.Member(Site.Unique("uo"));
+            Assert.Contains("没有找到提醒", (await other.Get("/user/remind?delGuid=" + remind)).Body);
+            Assert.Equal(1L, Site.Scalar($"SELECT COUNT(*) FROM TbRemind WHERE Guid = '{remind}'"));
             Assert.Contains("已将删除提醒记录", (await m.Get("/user/remind?delGuid=" + remind)).Body);
             Assert.DoesNotContain(title, Site.Main((await m.Get("/user/remind")).Body));
             Assert.Equal(0L, Site.Scalar($"SELECT COUNT(*) FROM TbRemind WHERE Guid = '{remind}'"));
