@@ -19,12 +19,23 @@ namespace CaldaBex.BLL
         /// <summary>
         /// 上传文件根路径
         /// </summary>
-        private string _uploadsRootPath = HttpContext.Current.Request.ApplicationPath + "Content/Uploads/";
+        private string _uploadsRootPath = VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath) + "Content/Uploads/";
 
         /// <summary>
         /// 匹配正文中文件地址的正则表达式
         /// </summary>
         private string _localFilesMatch = "(?:(?!src).)*src=(['\"]?)(?<path>.*?)/(?<name>[^/\\s'\"]*)\\1";
+
+        /// <summary>
+        /// 文件地址是否指向上传文件夹之内的文件
+        /// </summary>
+        /// <param name="fUrl">文件地址</param>
+        /// <returns>在上传文件夹之内时为 true</returns>
+        private bool IsUploadsFile(string fUrl)
+        {
+            string root = Path.GetFullPath(HttpContext.Current.Server.MapPath(_uploadsRootPath)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            return !string.IsNullOrEmpty(fUrl) && Path.GetFullPath(HttpContext.Current.Server.MapPath(fUrl)).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
 
         #region == 查询 ================================================
 
@@ -703,14 +714,24 @@ namespace CaldaBex.BLL
 
                 string fUrl = fPath + "/" + fName;
 
-                if (fUrl.StartsWith(_uploadsRootPath, true, null))
+                if (fUrl.StartsWith(_uploadsRootPath, true, null) && IsUploadsFile(fUrl))
                 {
                     File.Delete(HttpContext.Current.Server.MapPath(fUrl));
                 }
             }
 
+            TbTopic topic = msg.TbTopic;
+            TbUser usr = msg.TbUser;
+
             DB.TbReview.Remove(msg);
 
+            DB.SaveChanges();
+
+            //更新主题、类与用户的统计信息
+            topic.ReplyCount = DB.TbReview.Count(w => w.TopicGuid == topic.Guid);
+            topic.TbClass.ReplyCount = DB.TbReview.Count(w => w.TbTopic.ClassGuid == topic.ClassGuid);
+            topic.TbClass.PostCount = topic.TbClass.TopicCount + topic.TbClass.ReplyCount;
+            usr.ReplyCount = DB.TbReview.Count(w => w.UserGuid == usr.Guid);
             DB.SaveChanges();
 
             result.IsSuccess = true;
@@ -753,7 +774,7 @@ namespace CaldaBex.BLL
 
                             string fUrl = fPath + "/" + fName;
 
-                            if (fUrl.StartsWith(_uploadsRootPath, true, null))
+                            if (fUrl.StartsWith(_uploadsRootPath, true, null) && IsUploadsFile(fUrl))
                             {
                                 if (File.Exists(HttpContext.Current.Server.MapPath(fUrl)))
                                 {
@@ -767,7 +788,7 @@ namespace CaldaBex.BLL
                 }
 
                 //删除主题图片附件
-                if (File.Exists(HttpContext.Current.Server.MapPath(item.FileImage)))
+                if (IsUploadsFile(item.FileImage) && File.Exists(HttpContext.Current.Server.MapPath(item.FileImage)))
                 {
                     File.Delete(HttpContext.Current.Server.MapPath(item.FileImage));
                 }
@@ -780,7 +801,7 @@ namespace CaldaBex.BLL
 
                     string fUrl = fPath + "/" + fName;
 
-                    if (fUrl.StartsWith(_uploadsRootPath, true, null))
+                    if (fUrl.StartsWith(_uploadsRootPath, true, null) && IsUploadsFile(fUrl))
                     {
                         if (File.Exists(HttpContext.Current.Server.MapPath(fUrl)))
                         {

@@ -338,14 +338,7 @@ namespace CaldaBex.BLL
 
             if (imageFile != null && imageFile.ContentLength > 0)
             {
-                if (!string.IsNullOrWhiteSpace(user.FileFace))
-                {
-                    if (File.Exists(HttpContext.Current.Server.MapPath(user.FileFace)))
-                    {
-                        File.Delete(HttpContext.Current.Server.MapPath(user.FileFace));
-                    }
-                }
-                string filepath = HttpContext.Current.Request.ApplicationPath + "Content/Faces";
+                string filepath = VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath) + "Content/Faces";
 
                 if (!Directory.Exists(HttpContext.Current.Server.MapPath(filepath)))
                 {
@@ -358,6 +351,13 @@ namespace CaldaBex.BLL
 
                 if (upRes.IsSuccess)
                 {
+                    if (!string.IsNullOrWhiteSpace(user.FileFace) && user.FileFace != upRes.ServerFilePath)
+                    {
+                        if (File.Exists(HttpContext.Current.Server.MapPath(user.FileFace)))
+                        {
+                            File.Delete(HttpContext.Current.Server.MapPath(user.FileFace));
+                        }
+                    }
                     user.FileFace = upRes.ServerFilePath;
                 }
                 else
