@@ -17,7 +17,7 @@ namespace CaldaBex.Common
         {
             FolderName = folderName;
             ThemeName = folderName;
-            string file = HttpContext.Current.Server.MapPath(string.Format("{0}Content/Themes/{1}/Theme.config", HttpContext.Current.Request.ApplicationPath, folderName));
+            string file = HttpContext.Current.Server.MapPath(string.Format("{0}Content/Themes/{1}/Theme.config", VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath), folderName));
             if (File.Exists(file))
             {
                 var doc = new XmlDocument();

@@ -642,7 +642,7 @@ namespace CaldaBex.Controllers
             if (string.IsNullOrWhiteSpace(set))
             {
                 List<M_AdminThemeFolderItem> folders = new List<M_AdminThemeFolderItem>();
-                var tmpPath = string.Format("{0}Content/Themes",Request.ApplicationPath);
+                var tmpPath = string.Format("{0}Content/Themes",VirtualPathUtility.AppendTrailingSlash(Request.ApplicationPath));
                 var themesFolders = Directory.GetDirectories(Server.MapPath(tmpPath));
                 foreach (var item in themesFolders)
                 {

@@ -161,7 +161,7 @@ namespace CaldaBex.Controllers {
 	                {
 	                    LogSwitch = false,
 	                    Mode = LogUtilMode.File,
-	                    FilePath = System.Web.HttpContext.Current.Server.MapPath(System.Web.HttpContext.Current.Request.ApplicationPath + "Content/Log/" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt"),
+	                    FilePath = System.Web.HttpContext.Current.Server.MapPath(VirtualPathUtility.AppendTrailingSlash(System.Web.HttpContext.Current.Request.ApplicationPath) + "Content/Log/" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt"),
 	                });
 	            }
 	            return _sysLog;
@@ -276,7 +276,7 @@ namespace CaldaBex.Controllers {
         /// <returns>主题CSHTML文件相对路径</returns>
 		public string WebTheme(string viewName)
 		{
-			return string.Format(Request.ApplicationPath + "Content/Themes/{0}/{1}.cshtml", CurrThemeConfig.FolderName, viewName);
+			return string.Format(VirtualPathUtility.AppendTrailingSlash(Request.ApplicationPath) + "Content/Themes/{0}/{1}.cshtml", CurrThemeConfig.FolderName, viewName);
 		}
 
 		/// <summary>
@@ -286,7 +286,7 @@ namespace CaldaBex.Controllers {
         /// <returns>后台CSHTML文件相对路径</returns>
 		public string AdminTheme(string viewName)
 		{
-			return string.Format(Request.ApplicationPath + "Content/Admin/{0}.cshtml", viewName);
+			return string.Format(VirtualPathUtility.AppendTrailingSlash(Request.ApplicationPath) + "Content/Admin/{0}.cshtml", viewName);
 		}
 		
 		/// <summary>

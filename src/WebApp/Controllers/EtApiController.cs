@@ -406,7 +406,7 @@ namespace CaldaBex.Controllers
             {
                 return Json(new { error = 1, message = "用户未登录" });
             }
-            string dest = Request.ApplicationPath + "Content/Uploads/" + DateTime.Now.ToString("yyyyMM");
+            string dest = VirtualPathUtility.AppendTrailingSlash(Request.ApplicationPath) + "Content/Uploads/" + DateTime.Now.ToString("yyyyMM");
             if (!System.IO.Directory.Exists(Server.MapPath(dest)))
             {
                 System.IO.Directory.CreateDirectory(Server.MapPath(dest));

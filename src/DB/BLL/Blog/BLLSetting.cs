@@ -179,7 +179,7 @@ namespace CaldaBex.BLL
                     Exts = new[] { ".PNG", ".GIF", ".JPG" },
                     MaxLen = 2097152L,
                     MinLen = 5120L,
-                    SaveServerPath = string.Format("{0}Content/Images/Logo{1}", HttpContext.Current.Request.ApplicationPath, ext)
+                    SaveServerPath = string.Format("{0}Content/Images/Logo{1}", VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath), ext)
                 }.UploadHttpPostedFile(logo, false);
                 if (tmp.IsSuccess)
                 {
@@ -229,7 +229,7 @@ namespace CaldaBex.BLL
             else
             {
                 //源目录
-                var dir = string.Format("{0}Content/Themes/{1}", HttpContext.Current.Request.ApplicationPath, themeName);
+                var dir = string.Format("{0}Content/Themes/{1}", VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath), themeName);
                 if (Directory.Exists(HttpContext.Current.Server.MapPath(dir)))
                 {
                     var theme = new TbSetting

@@ -5,7 +5,7 @@ namespace CaldaBex
 {
     public class WebPaths
     {
-        string home = String.Format("http://{0}/", HttpContext.Current.Request.Url.Authority);
+        string home = String.Format("http://{0}{1}", HttpContext.Current.Request.Url.Authority, VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath));
         public string Home
         {
             get
