@@ -4,6 +4,7 @@ using CaldaBex.Common.Utils;
 using CaldaBex.Data;
 using CaldaBex.Models;
 using System;
+using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.UI;
@@ -37,6 +38,14 @@ namespace CaldaBex {
 
                 using(DbMainContainer db = new DbMainContainer()) {
 
+                    //已经安装过的系统不可再次安装
+                    bool installed;
+                    try { installed = db.TbSys.Any(); } catch(Exception) { installed = false; }
+                    if(installed == true) {
+                        this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"系统已经安装，不可重复安装！\");self.location.href='./'", true);
+                        return;
+                    }
+
                     using(var dbCxtTran = db.Database.BeginTransaction()) {
                         try {
 
@@ -44,7 +53,7 @@ namespace CaldaBex {
                             foreach(string item in sqlLines) {
                                 if(string.IsNullOrWhiteSpace(item) == false) {
                                     if(item.StartsWith("--") == false) {
-                                        if(item.ToUpper() == "GO") {
+                                        if(item.Trim().ToUpper() == "GO") {
                                             if(string.IsNullOrWhiteSpace(line.ToString()) == false) {
                                                 db.Database.ExecuteSqlCommand(line.ToString());
                                             }
@@ -56,11 +65,14 @@ namespace CaldaBex {
                                     }
                                 }
                             }
+                            if(string.IsNullOrWhiteSpace(line.ToString()) == false) {
+                                db.Database.ExecuteSqlCommand(line.ToString());
+                            }
 
                             dbCxtTran.Commit();
                         } catch(Exception ex) {
                             dbCxtTran.Rollback();
-                            this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + ex.Message + "\");self.location.href='" + Request.FilePath + "'", true);
+                            this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\");self.location.href='" + Request.FilePath + "'", true);
                             return;
                         }
                     }
@@ -93,7 +105,7 @@ namespace CaldaBex {
                 return;
 
             } catch(Exception ex) {
-                this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + FormatUtil.HtmlEncode(ex.Message) + "\");self.location.href='" + Request.FilePath + "'", true);
+                this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\");self.location.href='" + Request.FilePath + "'", true);
             }
         }
     }

@@ -58,7 +58,7 @@ namespace CaldaBex {
                                     foreach(string line1 in sqlLines) {
                                         if(string.IsNullOrWhiteSpace(line1) == false) {
                                             if(line1.StartsWith("--") == false) {
-                                                if(line1.ToUpper() == "GO") {
+                                                if(line1.Trim().ToUpper() == "GO") {
                                                     if(string.IsNullOrWhiteSpace(line.ToString()) == false) {
                                                         db.Database.ExecuteSqlCommand(line.ToString());
                                                     }
@@ -69,13 +69,16 @@ namespace CaldaBex {
                                             }
                                         }
                                     }
+                                    if(string.IsNullOrWhiteSpace(line.ToString()) == false) {
+                                        db.Database.ExecuteSqlCommand(line.ToString());
+                                    }
 
                                     db.Database.ExecuteSqlCommand("UPDATE [TbSys] SET [Ver] = " + item + "");
 
                                     dbCxtTran.Commit();
                                 } catch(Exception ex) {
                                     dbCxtTran.Rollback();
-                                    this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + ex.Message + "\");self.location.href='" + Request.FilePath + "'", true);
+                                    this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\");self.location.href='" + Request.FilePath + "'", true);
                                     return;
                                 }
                             }
@@ -90,7 +93,7 @@ namespace CaldaBex {
                 }
 
             } catch(Exception ex) {
-                this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + ex.Message + "\");self.location.href='" + Request.FilePath + "'", true);
+                this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + HttpUtility.JavaScriptStringEncode(ex.Message) + "\");self.location.href='" + Request.FilePath + "'", true);
             }
         }
     }

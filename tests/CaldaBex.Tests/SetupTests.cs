@@ -23,7 +23,7 @@ namespace CaldaBex.Tests
             {
                 ["admUid"] = "other", ["admPwd"] = "x123456", ["admNick"] = "其他", ["admMail"] = "other@example.com"
             });
-            Assert.Contains("already exists", again.Body);
+            Assert.Contains("系统已经安装，不可重复安装", again.Body);
             Assert.Equal(0L, Site.Scalar("SELECT COUNT(*) FROM TbUser WHERE Username = 'other'"));
 
             var empty = await b.PostWebForm("/Install.aspx", "btnInstall", new Dictionary<string, string>
@@ -55,8 +55,16 @@ namespace CaldaBex.Tests
             }
             Assert.Equal(Site.Url + "/Update.aspx", home.Location);
 
-            var raised = await b.PostWebForm("/Update.aspx", "btnUpdate", new Dictionary<string, string>());
+            // a script whose separator line has spaces around GO and whose last batch has no GO after it
+            var script = Path.Combine(Site.Folder, "Data", "Update", "141008001.sql");
+            var shipped = File.ReadAllText(script);
+            File.AppendAllText(script, "\nUPDATE TbFilter SET Text = Text\n GO \nINSERT INTO TbFilter ([Guid], [Text], [AddTime], [LastTime]) VALUES ('"
+                + Guid.NewGuid() + "', '升级末批', '2014-10-08 00:00:00', '2014-10-08 00:00:00')\n");
+            Page raised;
+            try { raised = await b.PostWebForm("/Update.aspx", "btnUpdate", new Dictionary<string, string>()); }
+            finally { File.WriteAllText(script, shipped); }
             Assert.Contains("您系统的数据库已成功升级了", raised.Body);
+            Assert.Equal(1L, Site.Scalar("SELECT COUNT(*) FROM TbFilter WHERE Text = '升级末批'"));
             Assert.Equal(141008001L, Site.Scalar("SELECT Ver FROM TbSys"));
             Assert.Equal("[no]", (await b.Get("/etapi/check?topic=x")).Body);
         }
