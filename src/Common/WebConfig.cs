@@ -14,5 +14,13 @@ namespace CaldaBex.Common
         {
             get { return ConfigurationManager.AppSettings["CookieKey"]; }
         }
+
+        /// <summary>
+        /// 用户表为空时第一次登录所建管理员 Admin 的密码（appSettings：DefaultAdminPassword）
+        /// </summary>
+        public static string DefaultAdminPassword
+        {
+            get { return ConfigurationManager.AppSettings["DefaultAdminPassword"]; }
+        }
     }
 }

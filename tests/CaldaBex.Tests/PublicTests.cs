@@ -84,6 +84,10 @@ namespace CaldaBex.Tests
 
             var ok = await b.Post("/home/login", new Dictionary<string, string> { ["username"] = name, ["password"] = "pass1234", ["url"] = Site.Url + "/user/home" });
             Assert.Equal(Site.Url + "/user/home", ok.Location);
+            Assert.Contains("USERNAME=" + name, ok.SetCookie);
+            Assert.DoesNotContain("pass1234", ok.SetCookie);
+            var outside = await b.Post("/home/login", new Dictionary<string, string> { ["username"] = name, ["password"] = "pass1234", ["url"] = "http://example.org/" });
+            Assert.Equal(Site.Url + "/", outside.Location);
             Assert.Contains("欢迎您，" + name, Site.Text((await b.Get("/")).Body));
         }
 
@@ -120,6 +124,8 @@ namespace CaldaBex.Tests
             var r = await c.Post("/home/otherlogin", new Dictionary<string, string> { ["apisign"] = sign });
             Assert.Equal(Site.Url + "/", r.Location);
             Assert.Contains("欢迎您，" + name, Site.Text((await c.Get("/")).Body));
+            r = await c.Post("/home/otherlogin", new Dictionary<string, string> { ["apisign"] = sign, ["url"] = "http://example.org/" });
+            Assert.Equal(Site.Url + "/", r.Location);
 
             var sign2 = Site.Unique("SIGN");
             var name2 = Site.Unique("oth");

@@ -162,13 +162,13 @@ namespace CaldaBex.Controllers
                 {
                     if (db.CountUser().ResultModel == 0)
                     {
-                        var result1 = db.Register("Admin", "master@site.example", "Administrator", "admin888", "admin888", false);
+                        var result1 = db.Register("Admin", "master@site.example", "Administrator", WebConfig.DefaultAdminPassword, WebConfig.DefaultAdminPassword, false);
                         if (result1.IsSuccess)
                         {
                             db.UpdateUserSwitch(result1.ResultModel.Guid, true, true, false);
                         }
                     }
-                    if (string.IsNullOrWhiteSpace(url))
+                    if (string.IsNullOrWhiteSpace(url) || !(Url.IsLocalUrl(url) || url.StartsWith(Paths.Home, StringComparison.OrdinalIgnoreCase)))
                     {
                         url = Paths.Home;
                     }
@@ -199,7 +199,7 @@ namespace CaldaBex.Controllers
             using (var db = new BLLUser())
             {
                 BLLResult<TbUser> result = db.Login(apisign);
-                if (string.IsNullOrWhiteSpace(url))
+                if (string.IsNullOrWhiteSpace(url) || !(Url.IsLocalUrl(url) || url.StartsWith(Paths.Home, StringComparison.OrdinalIgnoreCase)))
                 {
                     url = Paths.Home;
                 }
