@@ -456,6 +456,7 @@ namespace CaldaBex.Tests
             Assert.Contains("/admin/pagepost/" + guid, list);
             Assert.Contains("/admin/pagelist?delguid=" + guid, list);
             Assert.Contains($"value=\"单页{local}\"", (await admin.Get("/admin/pagepost/" + guid)).Body);
+            Assert.Contains($"value=\"单页{local}\"", (await admin.Get("/admin/pagepost/" + local)).Body);
 
             Assert.Contains("单页修改成功", (await Post(guid, local, "改名" + local)).Body);
             var shown = (await new Browser().Get("/home/page/" + local)).Body;

@@ -259,7 +259,7 @@ namespace CaldaBex.Controllers
                                 Global = GlobalModel,
                                 AdminClassList = _adminClassList,
                                 TagList = listTagResult.ResultModel,
-                                Pager = new PagerUtil().Make(listTagResult.ListNumber, page, TempPageSize, Paths.AdminTag + "?page={0}"),
+                                Pager = new PagerUtil().Make(listTagResult.ListNumber, page, TempPageSize, Paths.AdminTag + "?classGuid=" + HttpUtility.UrlEncode(classGuid) + "&isSys=" + isSys + "&page={0}"),
                                 TagInfo = tag
                             }
                         );
@@ -488,7 +488,7 @@ namespace CaldaBex.Controllers
                             Global = GlobalModel,
                             AdminClassList = _adminClassList,
                             UserList = bllResult.ResultModel,
-                            Pager = new PagerUtil().Make(bllResult.ListNumber, PageCurr, TempPageSize, Paths.AdminUserList + "?page={0}")
+                            Pager = new PagerUtil().Make(bllResult.ListNumber, PageCurr, TempPageSize, Paths.AdminUserList + "?key=" + HttpUtility.UrlEncode(key) + "&page={0}")
                         });
                     }
                     var deleteUserResult = bll.DeleteUser(new Guid(delguid));
@@ -1065,7 +1065,9 @@ namespace CaldaBex.Controllers
                 TbPage data = null;
                 if (!string.IsNullOrWhiteSpace(par))
                 {
-                    data = DB.TbPage.FirstOrDefault(w => w.Guid == new Guid(par) || w.Local == par);
+                    Guid pageGuid;
+                    Guid.TryParse(par, out pageGuid);
+                    data = DB.TbPage.FirstOrDefault(w => w.Guid == pageGuid || w.Local == par);
                 }
                 return View(AdminTheme("PagePost"), new M_AdminPagePost()
                 {
