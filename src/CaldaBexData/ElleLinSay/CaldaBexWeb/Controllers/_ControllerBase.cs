@@ -29,7 +29,7 @@ namespace CaldaBex.Controllers {
 
 				int pg = 1;
 
-				int.TryParse(this.Request.QueryString["page"], out pg);
+				if (!int.TryParse(this.Request.QueryString["page"], out pg)) { pg = 1; }
 
 				return pg;
 			}
@@ -148,7 +148,7 @@ namespace CaldaBex.Controllers {
 				RenderType = M_FormResult.ResultRenderType.Transfer,
 				Message = message,
 				Title = "提示",
-				Description = (paths != null && paths.Length > 0) ? "操作成功，您可以继续操作..." : "操作失败，请返回重试...",
+				Description = (paths != null && paths.Length > 0) ? "操作成功，您可以继续操作..." : "操作成功，请返回继续操作...",
 				Paths = (paths != null && paths.Length > 0) ? paths : new string[] { "<a href=\"javascript:history.go(-1);\" onclick=\"top.$.window.hideLoader();\">返回上步</a> ", this.WebLink(this.GlobalModel.Paths.Home, "返回首页") }
 			});
 		}
@@ -227,7 +227,7 @@ namespace CaldaBex.Controllers {
 		/// <param name="client"></param>
 		/// <param name="server"></param>
 		/// <returns></returns>
-		public string WebLink(string url, string title, string client, string server) {
+		public string WebClickLink(string url, string title, string client, string server) {
 			if (client == null)
 				return WebLink(url, title, "_self");
 
