@@ -49,24 +49,24 @@ namespace CaldaBex {
                     using(var dbCxtTran = db.Database.BeginTransaction()) {
                         try {
 
-                            StringBuilder line = new StringBuilder();
-                            foreach(string item in sqlLines) {
-                                if(string.IsNullOrWhiteSpace(item) == false) {
-                                    if(item.StartsWith("--") == false) {
-                                        if(item.Trim().ToUpper() == "GO") {
-                                            if(string.IsNullOrWhiteSpace(line.ToString()) == false) {
-                                                db.Database.ExecuteSqlCommand(line.ToString());
+                            StringBuilder batch = new StringBuilder();
+                            foreach(string sqlLine in sqlLines) {
+                                if(string.IsNullOrWhiteSpace(sqlLine) == false) {
+                                    if(sqlLine.StartsWith("--") == false) {
+                                        if(sqlLine.Trim().ToUpper() == "GO") {
+                                            if(string.IsNullOrWhiteSpace(batch.ToString()) == false) {
+                                                db.Database.ExecuteSqlCommand(batch.ToString());
                                             }
-                                            line = new StringBuilder();
+                                            batch = new StringBuilder();
                                         } else {
-                                            line.AppendLine(item);
+                                            batch.AppendLine(sqlLine);
                                         }
 
                                     }
                                 }
                             }
-                            if(string.IsNullOrWhiteSpace(line.ToString()) == false) {
-                                db.Database.ExecuteSqlCommand(line.ToString());
+                            if(string.IsNullOrWhiteSpace(batch.ToString()) == false) {
+                                db.Database.ExecuteSqlCommand(batch.ToString());
                             }
 
                             dbCxtTran.Commit();
@@ -91,12 +91,12 @@ namespace CaldaBex {
 
                 //添加管理员
                 using(BLLUser bll = new BLLUser()) {
-                    var rel = bll.Register(admUid.Text, admMail.Text, admNick.Text, admPwd.Text, admPwd.Text, false);
-                    if(rel.IsSuccess == true) {
-                        TbUser user = rel.ResultModel;
+                    var registerResult = bll.Register(admUid.Text, admMail.Text, admNick.Text, admPwd.Text, admPwd.Text, false);
+                    if(registerResult.IsSuccess == true) {
+                        TbUser user = registerResult.ResultModel;
                         bll.UpdateUserSwitch(user.Guid, true, true, false);
                     } else {
-                        this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + FormatUtil.HtmlEncode(rel.Message) + "\");self.location.href='" + Request.FilePath + "'", true);
+                        this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), null, "alert(\"" + FormatUtil.HtmlEncode(registerResult.Message) + "\");self.location.href='" + Request.FilePath + "'", true);
                         return;
                     }
                 }

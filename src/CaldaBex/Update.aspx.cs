@@ -54,23 +54,23 @@ namespace CaldaBex {
                             using(var dbCxtTran = db.Database.BeginTransaction()) {
                                 try {
 
-                                    StringBuilder line = new StringBuilder();
-                                    foreach(string line1 in sqlLines) {
-                                        if(string.IsNullOrWhiteSpace(line1) == false) {
-                                            if(line1.StartsWith("--") == false) {
-                                                if(line1.Trim().ToUpper() == "GO") {
-                                                    if(string.IsNullOrWhiteSpace(line.ToString()) == false) {
-                                                        db.Database.ExecuteSqlCommand(line.ToString());
+                                    StringBuilder batch = new StringBuilder();
+                                    foreach(string sqlLine in sqlLines) {
+                                        if(string.IsNullOrWhiteSpace(sqlLine) == false) {
+                                            if(sqlLine.StartsWith("--") == false) {
+                                                if(sqlLine.Trim().ToUpper() == "GO") {
+                                                    if(string.IsNullOrWhiteSpace(batch.ToString()) == false) {
+                                                        db.Database.ExecuteSqlCommand(batch.ToString());
                                                     }
-                                                    line = new StringBuilder();
+                                                    batch = new StringBuilder();
                                                 } else {
-                                                    line.AppendLine(line1);
+                                                    batch.AppendLine(sqlLine);
                                                 }
                                             }
                                         }
                                     }
-                                    if(string.IsNullOrWhiteSpace(line.ToString()) == false) {
-                                        db.Database.ExecuteSqlCommand(line.ToString());
+                                    if(string.IsNullOrWhiteSpace(batch.ToString()) == false) {
+                                        db.Database.ExecuteSqlCommand(batch.ToString());
                                     }
 
                                     db.Database.ExecuteSqlCommand("UPDATE [TbSys] SET [Ver] = " + item + "");

@@ -267,7 +267,7 @@ namespace CaldaBex.BLL
             }
 
             //补充提交的数据
-            TbTopic mm = new TbTopic()
+            TbTopic msg = new TbTopic()
             {
                 Guid = Guid.NewGuid(),
                 ClassGuid = cls.Guid,
@@ -292,7 +292,7 @@ namespace CaldaBex.BLL
 
             foreach (var item in baseTags)
             {
-                if (mm.Topic.Contains(item.Name) || mm.Content.Contains(item.Name))
+                if (msg.Topic.Contains(item.Name) || msg.Content.Contains(item.Name))
                 {
                     tags.Add(item.Name);
                     i++;
@@ -304,18 +304,18 @@ namespace CaldaBex.BLL
                     }
                 }
             }
-            mm.Tags = string.Join(",", tags);
+            msg.Tags = string.Join(",", tags);
 
             //检查字词回避功能
             string filterMsg = null;
             foreach (var item in DB.TbFilter.ToList())
             {
-                if (mm.Content.Contains(item.Text))
+                if (msg.Content.Contains(item.Text))
                 {
                     //更新最后命中时间
                     item.LastTime = DateTime.Now;
 
-                    mm.IsVerify = false;
+                    msg.IsVerify = false;
                     filterMsg = "，但由于您的内容包含特殊词汇，您的信息将被转入审核区，待管理员审核之后便可显示。";
 
                     break;
@@ -323,7 +323,7 @@ namespace CaldaBex.BLL
             }
 
             //提取内容中的图片文件
-            foreach (Match match in Regex.Matches(mm.Content, _localFilesMatch, RegexOptions.IgnoreCase))
+            foreach (Match match in Regex.Matches(msg.Content, _localFilesMatch, RegexOptions.IgnoreCase))
             {
                 string fPath = match.Groups["path"].Value;
                 string fName = match.Groups["name"].Value;
@@ -332,7 +332,7 @@ namespace CaldaBex.BLL
 
                 if (fUrl.StartsWith(_uploadsRootPath, true, null) && VerifyUtil.IsExtension(fUrl, ".JPG", ".JPEG", ".GIF", ".PNG", ".BMP"))
                 {
-                    mm.FileImage = fUrl;
+                    msg.FileImage = fUrl;
                 }
             }
 
@@ -342,26 +342,26 @@ namespace CaldaBex.BLL
 
             if(atList.Count > 0)
             {
-                List<Guid> atList2 = new List<Guid>();
+                List<Guid> remindedGuids = new List<Guid>();
 
                 foreach(var atTxt in atList)
                 {
-                    TbUser nn = DB.TbUser.SingleOrDefault(w => w.Username == atTxt || w.Nickname == atTxt);
-                    if(nn != null)
+                    TbUser atUser = DB.TbUser.SingleOrDefault(w => w.Username == atTxt || w.Nickname == atTxt);
+                    if(atUser != null)
                     {
-                        if (!atList2.Contains(nn.Guid))
+                        if (!remindedGuids.Contains(atUser.Guid))
                         {
                             DB.TbRemind.Add(new TbRemind()
                             {
                                 Guid = Guid.NewGuid(),
                                 IsNew = true,
-                                Message = string.Format("用户 {0}（{1}） 在他的主题“{2}”里提到了你", usr.Nickname, usr.Username, mm.Topic),
+                                Message = string.Format("用户 {0}（{1}） 在他的主题“{2}”里提到了你", usr.Nickname, usr.Username, msg.Topic),
                                 PostTime = DateTime.Now,
-                                ToUserGuid = nn.Guid,
-                                Url = Paths.Topic(mm.Guid)
+                                ToUserGuid = atUser.Guid,
+                                Url = Paths.Topic(msg.Guid)
                             });
 
-                            atList2.Add(nn.Guid);
+                            remindedGuids.Add(atUser.Guid);
                         }
                     }
                 }
@@ -404,7 +404,7 @@ namespace CaldaBex.BLL
             #endregion
 
             //发表新贴
-            DB.TbTopic.Add(mm);
+            DB.TbTopic.Add(msg);
             DB.SaveChanges();
 
             //更新用户统计信息
@@ -412,7 +412,7 @@ namespace CaldaBex.BLL
             DB.SaveChanges();
 
             result.IsSuccess = true;
-            result.ResultModel = mm;
+            result.ResultModel = msg;
             result.Message = string.Format("成功发表了主题{0}", filterMsg);
 
             return result;
@@ -515,14 +515,14 @@ namespace CaldaBex.BLL
 
             if (atList.Count > 0)
             {
-                List<Guid> atList2 = new List<Guid>();
+                List<Guid> remindedGuids = new List<Guid>();
 
                 foreach (var atTxt in atList)
                 {
-                    TbUser nn = DB.TbUser.SingleOrDefault(w => w.Username == atTxt || w.Nickname == atTxt);
-                    if (nn != null)
+                    TbUser atUser = DB.TbUser.SingleOrDefault(w => w.Username == atTxt || w.Nickname == atTxt);
+                    if (atUser != null)
                     {
-                        if (!atList2.Contains(nn.Guid))
+                        if (!remindedGuids.Contains(atUser.Guid))
                         {
                             DB.TbRemind.Add(new TbRemind()
                             {
@@ -530,11 +530,11 @@ namespace CaldaBex.BLL
                                 IsNew = true,
                                 Message = string.Format("用户 {0}（{1}） 在他的评论里提到了你", usr.Nickname, usr.Username),
                                 PostTime = DateTime.Now,
-                                ToUserGuid = nn.Guid,
+                                ToUserGuid = atUser.Guid,
                                 Url = Paths.Topic(topic.Guid)
                             });
 
-                            atList2.Add(nn.Guid);
+                            remindedGuids.Add(atUser.Guid);
                         }
                     }
                 }
@@ -988,8 +988,8 @@ namespace CaldaBex.BLL
             }
 
             //检索信息发起者
-            TbUser usr2 = DB.TbUser.SingleOrDefault(w => w.Guid == msg.UserGuid);
-            if (usr2 == null)
+            TbUser poster = DB.TbUser.SingleOrDefault(w => w.Guid == msg.UserGuid);
+            if (poster == null)
             {
                 result.Message = "信息的发起人未找到";
                 return result;
@@ -1028,12 +1028,12 @@ namespace CaldaBex.BLL
             if (br.Golds > 0)
             {
                 usr.Golds -= br.Golds;
-                usr2.Golds += br.Golds;
+                poster.Golds += br.Golds;
             }
             if (br.Points > 0)
             {
                 usr.Points -= br.Points;
-                usr2.Points += br.Points;
+                poster.Points += br.Points;
             }
 
             //消息提示
@@ -1044,7 +1044,7 @@ namespace CaldaBex.BLL
                 Message = string.Format("您的信息“{0}”已被 {1}（{2}）购买了，您收入 {3} 金币，{4} 积分"
                     , msg.Topic, usr.Nickname, usr.Username, br.Golds.ToString("f"), br.Points),
                 PostTime = DateTime.Now,
-                ToUserGuid = usr2.Guid,
+                ToUserGuid = poster.Guid,
                 Url = Paths.Topic(msg.Guid)
             });
 

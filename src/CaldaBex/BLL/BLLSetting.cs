@@ -41,7 +41,7 @@ namespace CaldaBex.BLL
             int topicPageSize,
             int replyPageSize,
             int globalLastNumber,
-            int TopicPostPoints,
+            int topicPostPoints,
             int editTimeHours,
             string mailServerHost,
             int mailServerPort,
@@ -119,7 +119,7 @@ namespace CaldaBex.BLL
             {
                 CfgKey = Convert.ToString(SettingConfigValue.TopicPostPoints),
                 CfgName = "发布每条信息得到的积分",
-                CfgValue = Convert.ToString(TopicPostPoints)
+                CfgValue = Convert.ToString(topicPostPoints)
             });
             list.Add(new TbSetting
             {
@@ -174,25 +174,25 @@ namespace CaldaBex.BLL
             if (logo != null && logo.ContentLength > 0)
             {
                 var ext = Path.GetExtension(logo.FileName);
-                var tmp = new UploadUtil
+                var uploadResult = new UploadUtil
                 {
                     Exts = new[] { ".PNG", ".GIF", ".JPG" },
                     MaxLen = 2097152L,
                     MinLen = 5120L,
                     SaveServerPath = string.Format("{0}Content/Images/Logo{1}", VirtualPathUtility.AppendTrailingSlash(HttpContext.Current.Request.ApplicationPath), ext)
                 }.UploadHttpPostedFile(logo, false);
-                if (tmp.IsSuccess)
+                if (uploadResult.IsSuccess)
                 {
                     list.Add(new TbSetting
                     {
                         CfgKey = Convert.ToString(SettingConfigValue.Logo),
                         CfgName = "站点图标路径",
-                        CfgValue = tmp.ServerFilePath
+                        CfgValue = uploadResult.ServerFilePath
                     });
                 }
                 else
                 {
-                    res.Message = tmp.Message;
+                    res.Message = uploadResult.Message;
                     return res;
                 }
             }

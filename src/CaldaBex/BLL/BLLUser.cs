@@ -721,7 +721,7 @@ namespace CaldaBex.BLL
         /// <summary>
         /// 查询用户收藏列表，根据某指定用户
         /// </summary>
-        public BLLResult<List<TbTopic>> SelectUserFaTbTopic(Guid userGuid, bool? isVerify, int pageSize, int pageCurr)
+        public BLLResult<List<TbTopic>> SelectUserFavTopic(Guid userGuid, bool? isVerify, int pageSize, int pageCurr)
         {
             var msgGuids = new List<Guid>();
 
@@ -746,7 +746,7 @@ namespace CaldaBex.BLL
         }
 
         /// <summary>
-        /// 添加用户收藏（根据 主题TbTopic_GUID 和 用户GUID）
+        /// 添加用户收藏（根据 主题GUID 和 用户GUID）
         /// </summary>
         public BLLResult<TbTopic> UpdateUserFav(Guid userGuid, Guid guid)
         {
@@ -790,7 +790,7 @@ namespace CaldaBex.BLL
         }
 
         /// <summary>
-        /// 删除用户收藏（根据 主题TbTopic_GUID 和 用户GUID）
+        /// 删除用户收藏（根据 主题GUID 和 用户GUID）
         /// </summary>
         public BLLResult<TbTopic> DeleteUserFav(Guid userGuid, Guid guid)
         {

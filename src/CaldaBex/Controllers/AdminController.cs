@@ -163,12 +163,12 @@ namespace CaldaBex.Controllers
                         }
                         return View(AdminTheme("Class"), new M_AdminClass() { Global = GlobalModel, AdminClassList = _adminClassList, ClassInfo = classInfo });
                     }
-                    var deleteClassReuslt = bll.DeleteClass(new Guid(delGuid));
-                    if (deleteClassReuslt.IsSuccess)
+                    var deleteClassResult = bll.DeleteClass(new Guid(delGuid));
+                    if (deleteClassResult.IsSuccess)
                     {
-                        return RenderSuccessPage(deleteClassReuslt.Message, Paths.AdminClass);
+                        return RenderSuccessPage(deleteClassResult.Message, Paths.AdminClass);
                     }
-                    return RenderWarningPage(deleteClassReuslt.Message);
+                    return RenderWarningPage(deleteClassResult.Message);
                 }
             }
             catch (Exception ex)
@@ -239,12 +239,12 @@ namespace CaldaBex.Controllers
                     }
                     if (string.IsNullOrWhiteSpace(delGuid))
                     {
-                        Guid? tmpP = null;
+                        Guid? classGuidFilter = null;
                         if (!string.IsNullOrWhiteSpace(classGuid))
                         {
-                            tmpP = new Guid(classGuid);
+                            classGuidFilter = new Guid(classGuid);
                         }
-                        var listTagResult = bll.SelectTag(tmpP, isSys, TempPageSize, page, OrderMode.Last);
+                        var listTagResult = bll.SelectTag(classGuidFilter, isSys, TempPageSize, page, OrderMode.Last);
                         TbTag tag = null;
                         if (string.IsNullOrWhiteSpace(guid))
                         {
@@ -642,8 +642,8 @@ namespace CaldaBex.Controllers
             if (string.IsNullOrWhiteSpace(set))
             {
                 List<M_AdminThemeFolderItem> folders = new List<M_AdminThemeFolderItem>();
-                var tmpPath = string.Format("{0}Content/Themes",VirtualPathUtility.AppendTrailingSlash(Request.ApplicationPath));
-                var themesFolders = Directory.GetDirectories(Server.MapPath(tmpPath));
+                var themesPath = string.Format("{0}Content/Themes",VirtualPathUtility.AppendTrailingSlash(Request.ApplicationPath));
+                var themesFolders = Directory.GetDirectories(Server.MapPath(themesPath));
                 foreach (var item in themesFolders)
                 {
                     var themesDi = new DirectoryInfo(item);                    
@@ -651,7 +651,7 @@ namespace CaldaBex.Controllers
                         new M_AdminThemeFolderItem()
                         {
                             FolderName = themesDi.Name,
-                            FolderPath = string.Format("{0}/{1}", tmpPath, themesDi.Name),
+                            FolderPath = string.Format("{0}/{1}", themesPath, themesDi.Name),
                             Config = new ThemeConfig(themesDi.Name)
                         }
                     );
@@ -785,17 +785,17 @@ namespace CaldaBex.Controllers
                 }
                 using (BLLMessage bll = new BLLMessage())
                 {
-                    Guid? tmpP1 = null;
+                    Guid? classGuidFilter = null;
                     if (!string.IsNullOrWhiteSpace(classGuid))
                     {
-                        tmpP1 = new Guid(classGuid);
+                        classGuidFilter = new Guid(classGuid);
                     }
-                    Guid? tmpP2 = null;
+                    Guid? userGuidFilter = null;
                     if (!string.IsNullOrWhiteSpace(userGuid))
                     {
-                        tmpP2 = new Guid(userGuid);
+                        userGuidFilter = new Guid(userGuid);
                     }
-                    var bllResult = bll.SelectTopic(tmpP1, tmpP2, verify, key, TempPageSize, PageCurr, OrderMode.New);
+                    var bllResult = bll.SelectTopic(classGuidFilter, userGuidFilter, verify, key, TempPageSize, PageCurr, OrderMode.New);
                     return View(AdminTheme("TopicList"), new M_AdminTopicList()
                     {
                         Global = GlobalModel,
@@ -890,16 +890,16 @@ namespace CaldaBex.Controllers
                 }
                 using (BLLMessage bll = new BLLMessage())
                 {
-                    TbTopic topName = null;
+                    TbTopic topicInfo = null;
                     if (!string.IsNullOrWhiteSpace(par))
                     {
-                        topName = bll.GetTopic(new Guid(par), null).ResultModel;
+                        topicInfo = bll.GetTopic(new Guid(par), null).ResultModel;
                     }
-                    if (topName == null)
+                    if (topicInfo == null)
                     {
-                        topName = new TbTopic();
+                        topicInfo = new TbTopic();
                     }
-                    return View(AdminTheme("TopicPost"), new M_AdminTopicPost() { Global = GlobalModel, AdminClassList = _adminClassList, TopicInfo = topName });
+                    return View(AdminTheme("TopicPost"), new M_AdminTopicPost() { Global = GlobalModel, AdminClassList = _adminClassList, TopicInfo = topicInfo });
                 }
             }
             catch (Exception ex)

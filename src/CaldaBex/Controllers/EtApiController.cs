@@ -162,10 +162,10 @@ namespace CaldaBex.Controllers
                 {
                     if (db.CountUser().ResultModel == 0)
                     {
-                        var result1 = db.Register("Admin", "master@site.example", "Administrator", WebConfig.DefaultAdminPassword, WebConfig.DefaultAdminPassword, false);
-                        if (result1.IsSuccess)
+                        var registerResult = db.Register("Admin", "master@site.example", "Administrator", WebConfig.DefaultAdminPassword, WebConfig.DefaultAdminPassword, false);
+                        if (registerResult.IsSuccess)
                         {
-                            db.UpdateUserSwitch(result1.ResultModel.Guid, true, true, false);
+                            db.UpdateUserSwitch(registerResult.ResultModel.Guid, true, true, false);
                         }
                     }
                     if (string.IsNullOrWhiteSpace(url) || !(Url.IsLocalUrl(url) || url.StartsWith(Paths.Home, StringComparison.OrdinalIgnoreCase)))
@@ -300,19 +300,19 @@ namespace CaldaBex.Controllers
                             }
                         }
 
-                        using (var t = new BLLTag())
+                        using (var bllTag = new BLLTag())
                         {
-                            using (var m = new BLLMessage())
+                            using (var bllMsg = new BLLMessage())
                             {
-                                var U = m.SelectTopic(cl.Guid, null, true, null, cl.PageSize, PageCurr, OrderMode.Last);
+                                var topicResult = bllMsg.SelectTopic(cl.Guid, null, true, null, cl.PageSize, PageCurr, OrderMode.Last);
 
                                 return View(WebTheme(string.IsNullOrWhiteSpace(cl.ListViewName) ? "Home/Class" : cl.ListViewName), new M_HomeClass
                                 {
                                     Global = GlobalModel,
                                     ClassInfo = cl,
-                                    TagList = t.SelectTag(cl.Guid, true, int.MaxValue, 1, OrderMode.Last).ResultModel,
-                                    TopicList = U.ResultModel,
-                                    Pager = new PagerUtil().Make(U.ListNumber, PageCurr, cl.PageSize, string.Format("{0}?page={1}", Paths.Class(par), "{0}"))
+                                    TagList = bllTag.SelectTag(cl.Guid, true, int.MaxValue, 1, OrderMode.Last).ResultModel,
+                                    TopicList = topicResult.ResultModel,
+                                    Pager = new PagerUtil().Make(topicResult.ListNumber, PageCurr, cl.PageSize, string.Format("{0}?page={1}", Paths.Class(par), "{0}"))
                                 });
                             }
                         }
@@ -330,17 +330,17 @@ namespace CaldaBex.Controllers
         {
             try
             {
-                using (var BLL = new BLLMessage())
+                using (var db = new BLLMessage())
                 {
-                    BLLResult<TbTopic> msgModel = BLL.GetTopic(new Guid(par), true);
+                    BLLResult<TbTopic> msgModel = db.GetTopic(new Guid(par), true);
                     if (msgModel.IsSuccess)
                     {
                         TbTopic msg = msgModel.ResultModel;
                         GlobalModel.CurrClassInfo = new BLLClass().GetClass(msg.ClassGuid).ResultModel;
                         int ps = Cfg.GetInt(SettingConfigValue.ReplyPageSize);
                         if (ps < 1) ps = TempPageSize;
-                        BLLResult<List<TbReview>> replyList = BLL.SelectReview(msg.Guid, null, true, null, ps, PageCurr, OrderMode.Old);
-                        BLLResult<List<TbBuyRecord>> listBuyRecord = BLL.SelectBuyRecord(new Guid(par));
+                        BLLResult<List<TbReview>> replyList = db.SelectReview(msg.Guid, null, true, null, ps, PageCurr, OrderMode.Old);
+                        BLLResult<List<TbBuyRecord>> listBuyRecord = db.SelectBuyRecord(new Guid(par));
                         return View(WebTheme(string.IsNullOrWhiteSpace(msg.TbClass.InfoViewName) ? "Home/Topic" : msg.TbClass.InfoViewName), new M_HomeTopic
                         {
                             Global = GlobalModel,
@@ -352,8 +352,8 @@ namespace CaldaBex.Controllers
                             Pager = new PagerUtil().Make(replyList.ListNumber, PageCurr, ps, string.Format("{0}?page={1}", Paths.Topic(msg.Guid), "{0}")),
                             PreviousInfo = DB.TbTopic.Where(w => w.PostTime < msg.PostTime && w.IsVerify).OrderByDescending(w => w.PostTime).FirstOrDefault(),
                             NextInfo = DB.TbTopic.Where(w => w.PostTime > msg.PostTime && w.IsVerify).OrderBy(w => w.PostTime).FirstOrDefault(),
-                            ClassNewList = BLL.SelectTopic(msg.ClassGuid, null, true, null, 10, 1, OrderMode.New).ResultModel,
-                            GlobalNewList = BLL.SelectTopic(null, null, true, null, 10, 1, OrderMode.New).ResultModel
+                            ClassNewList = db.SelectTopic(msg.ClassGuid, null, true, null, 10, 1, OrderMode.New).ResultModel,
+                            GlobalNewList = db.SelectTopic(null, null, true, null, 10, 1, OrderMode.New).ResultModel
                         });
                     }
                     return RenderWarningPage(msgModel.Message);

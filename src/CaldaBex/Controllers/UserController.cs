@@ -40,12 +40,12 @@ namespace CaldaBex.Controllers {
 		[HttpPost]
 		public ActionResult Home(FormCollection p) {
 			try {
-				using (BLLUser wh = new BLLUser()) {
-					var lu = wh.UpdateUserInfo(this.LoginUser.Guid, p["nickname"], p["idcard"], p["mobile"], p["realname"], this.Request.Files["face"]);
-					if (lu.IsSuccess)
-						return this.RenderSuccessPage(lu.Message, this.Paths.Home);
+				using (BLLUser bll = new BLLUser()) {
+					var result = bll.UpdateUserInfo(this.LoginUser.Guid, p["nickname"], p["idcard"], p["mobile"], p["realname"], this.Request.Files["face"]);
+					if (result.IsSuccess)
+						return this.RenderSuccessPage(result.Message, this.Paths.Home);
 					else
-						return this.RenderWarningPage(lu.Message);
+						return this.RenderWarningPage(result.Message);
 				}
 			} catch (Exception x) {
 				return this.RenderErrorPage(x);
@@ -73,12 +73,12 @@ namespace CaldaBex.Controllers {
 		[HttpPost]
 		public ActionResult Password(FormCollection p) {
 			try {
-				using (BLLUser wh = new BLLUser()) {
-					var lu = wh.UpdateUserPassword(this.LoginUser.Guid, p["oldpwd"], p["newpwd"], p["chkpwd"]);
-					if (lu.IsSuccess)
-						return this.RenderSuccessPage(lu.Message, this.Paths.UserHome);
+				using (BLLUser bll = new BLLUser()) {
+					var result = bll.UpdateUserPassword(this.LoginUser.Guid, p["oldpwd"], p["newpwd"], p["chkpwd"]);
+					if (result.IsSuccess)
+						return this.RenderSuccessPage(result.Message, this.Paths.UserHome);
 					else
-						return this.RenderWarningPage(lu.Message);
+						return this.RenderWarningPage(result.Message);
 				}
 			} catch (Exception x) {
 				return this.RenderErrorPage(x);
@@ -92,33 +92,33 @@ namespace CaldaBex.Controllers {
 		/// <returns></returns>
 		public ActionResult Fav(string guid, string delguid) {
 			try {
-				using (BLLUser wh = new BLLUser()) {
+				using (BLLUser bll = new BLLUser()) {
 
 					//收藏
 					if (!string.IsNullOrWhiteSpace(guid)) {
-						var lu = wh.UpdateUserFav(this.LoginUser.Guid, new Guid(guid));
-						if (lu.IsSuccess)
+						var result = bll.UpdateUserFav(this.LoginUser.Guid, new Guid(guid));
+						if (result.IsSuccess)
 							return Redirect(this.Paths.UserFav);
 						else
-							return RenderWarningPage(lu.Message);
+							return RenderWarningPage(result.Message);
 					}
 
 					//删除
 					else if (!string.IsNullOrWhiteSpace(delguid)) {
-						var lu = wh.DeleteUserFav(this.LoginUser.Guid, new Guid(delguid));
-						if (lu.IsSuccess)
-							return RenderSuccessPage(lu.Message, this.Paths.UserFav);
+						var result = bll.DeleteUserFav(this.LoginUser.Guid, new Guid(delguid));
+						if (result.IsSuccess)
+							return RenderSuccessPage(result.Message, this.Paths.UserFav);
 						else
-							return RenderWarningPage(lu.Message);
+							return RenderWarningPage(result.Message);
 
 					}
 
 					else {
-						var ltp = wh.SelectUserFaTbTopic(this.LoginUser.Guid, true, this.TempPageSize, this.PageCurr);
+						var listResult = bll.SelectUserFavTopic(this.LoginUser.Guid, true, this.TempPageSize, this.PageCurr);
 						return View(this.WebTheme("User/Fav"), new M_UserFav() {
 							Global = this.GlobalModel,
-							TopicList = ltp.ResultModel,
-							Pager = new PagerUtil().Make(ltp.ListNumber, this.PageCurr, this.TempPageSize, this.Paths.UserFav + "?page={0}")
+							TopicList = listResult.ResultModel,
+							Pager = new PagerUtil().Make(listResult.ListNumber, this.PageCurr, this.TempPageSize, this.Paths.UserFav + "?page={0}")
 						});
 
 					}
@@ -138,24 +138,24 @@ namespace CaldaBex.Controllers {
 		/// <returns></returns>
 		public ActionResult Remind(string delGuid) {
 			try {
-				using (BLLUser wh = new BLLUser()) {
+				using (BLLUser bll = new BLLUser()) {
 					//删除
 					if (!string.IsNullOrWhiteSpace(delGuid)) {
-						var lu = wh.DeleteRemind(this.LoginUser.Guid, new Guid(delGuid));
-						if (lu.IsSuccess)
-							return RenderSuccessPage(lu.Message, this.Paths.UserRemind);
+						var result = bll.DeleteRemind(this.LoginUser.Guid, new Guid(delGuid));
+						if (result.IsSuccess)
+							return RenderSuccessPage(result.Message, this.Paths.UserRemind);
 						else
-							return RenderWarningPage(lu.Message);
+							return RenderWarningPage(result.Message);
 
 					}
 
 					//其它 
 					else {
-						var ltp = wh.SelectRemind(this.LoginUser.Guid, this.TempPageSize, this.PageCurr);
+						var listResult = bll.SelectRemind(this.LoginUser.Guid, this.TempPageSize, this.PageCurr);
 						return View(this.WebTheme("User/Remind"), new M_UserRemind() {
 							Global = this.GlobalModel,
-							RemindList = ltp.ResultModel,
-							Pager = new PagerUtil().Make(ltp.ListNumber, this.PageCurr, this.TempPageSize, this.Paths.UserRemind + "?page={0}")
+							RemindList = listResult.ResultModel,
+							Pager = new PagerUtil().Make(listResult.ListNumber, this.PageCurr, this.TempPageSize, this.Paths.UserRemind + "?page={0}")
 						});
 
 					}
@@ -175,12 +175,12 @@ namespace CaldaBex.Controllers {
 		/// <returns></returns>
 		public ActionResult RemindRead(string guid) {
 			try {
-				using (BLLUser wh = new BLLUser()) {
-					var lu = wh.RemindReaded(this.LoginUser.Guid, new Guid(guid));
-					if (lu.IsSuccess)
-						return Redirect(lu.ResultModel.Url);
+				using (BLLUser bll = new BLLUser()) {
+					var result = bll.RemindReaded(this.LoginUser.Guid, new Guid(guid));
+					if (result.IsSuccess)
+						return Redirect(result.ResultModel.Url);
 					else
-						return RenderWarningPage(lu.Message);
+						return RenderWarningPage(result.Message);
 				}
 			} catch (Exception x) {
 				return this.RenderErrorPage(x);
@@ -195,25 +195,25 @@ namespace CaldaBex.Controllers {
 		/// <returns></returns>
 		public ActionResult TopicList(string delguid) {
 			try {
-				using (BLLMessage wh = new BLLMessage()) {
+				using (BLLMessage bll = new BLLMessage()) {
 
 					//删除
 					if (!string.IsNullOrWhiteSpace(delguid)) {
-						var lu = wh.DeleteTopic(new Guid(delguid), this.LoginUser.Guid);
-						if (lu.IsSuccess)
-							return RenderSuccessPage(lu.Message, this.Paths.UserTopicList);
+						var result = bll.DeleteTopic(new Guid(delguid), this.LoginUser.Guid);
+						if (result.IsSuccess)
+							return RenderSuccessPage(result.Message, this.Paths.UserTopicList);
 						else
-							return RenderWarningPage(lu.Message);
+							return RenderWarningPage(result.Message);
 
 					}
 
 					//列表 
 					else {
-						var ltp = wh.SelectTopic(null, this.LoginUser.Guid, null, null, this.TempPageSize, this.PageCurr, BLL.OrderMode.New);
+						var listResult = bll.SelectTopic(null, this.LoginUser.Guid, null, null, this.TempPageSize, this.PageCurr, BLL.OrderMode.New);
 						return View(this.WebTheme("User/TopicList"), new M_UserTopicList() {
 							Global = this.GlobalModel,
-							TopicList = ltp.ResultModel,
-							Pager = new PagerUtil().Make(ltp.ListNumber, this.PageCurr, this.TempPageSize, this.Paths.UserTopicList + "?page={0}")
+							TopicList = listResult.ResultModel,
+							Pager = new PagerUtil().Make(listResult.ListNumber, this.PageCurr, this.TempPageSize, this.Paths.UserTopicList + "?page={0}")
 						});
 
 					}
@@ -240,7 +240,7 @@ namespace CaldaBex.Controllers {
 
 
 
-				using (BLLMessage wh = new BLLMessage()) {
+				using (BLLMessage bll = new BLLMessage()) {
 
 					if (string.IsNullOrWhiteSpace(par)) {
 
@@ -251,12 +251,12 @@ namespace CaldaBex.Controllers {
 						});
 					}
 					else {
-						var lu = wh.GetTopic(new Guid(par), null);
-						if (lu.IsSuccess) {
+						var result = bll.GetTopic(new Guid(par), null);
+						if (result.IsSuccess) {
 
 							//修改时限
 							int edtHours = this.Cfg.GetInt(SettingConfigValue.EditTimeHours);
-							if (lu.ResultModel.UserGuid != this.LoginUser.Guid || lu.ResultModel.PostTime.AddHours(edtHours) < DateTime.Now) {
+							if (result.ResultModel.UserGuid != this.LoginUser.Guid || result.ResultModel.PostTime.AddHours(edtHours) < DateTime.Now) {
 								//不属于此被户或已超过修改时限
 								return RenderWarningPage("此信息不属于您或已超过修改时限（" + edtHours + " 小时内可修改）");
 
@@ -264,11 +264,11 @@ namespace CaldaBex.Controllers {
 
 							return View(this.WebTheme("User/TopicPost"), new M_UserTopicPost() {
 								Global = this.GlobalModel,
-								TopicInfo = lu.ResultModel
+								TopicInfo = result.ResultModel
 							});
 						}
 						else
-							return RenderWarningPage(lu.Message);
+							return RenderWarningPage(result.Message);
 					}
 				}
 			} catch (Exception x) {
@@ -293,34 +293,34 @@ namespace CaldaBex.Controllers {
 
 
 				if (new ValidateCodeUtil().CheckCode(vc)) {
-					using (BLLMessage wh = new BLLMessage()) {
+					using (BLLMessage bll = new BLLMessage()) {
 						if (p.TopicInfo.Guid == Guid.Empty) {
-							var lu = wh.InsertTopic(p.TopicInfo.ClassGuid, p.TopicInfo.Topic, p.TopicInfo.Content, p.TopicInfo.GoldsPrice, p.TopicInfo.PointsPrice, this.LoginUser.Guid);
-							if (lu.IsSuccess)
-								return RenderSuccessPage(lu.Message);
+							var result = bll.InsertTopic(p.TopicInfo.ClassGuid, p.TopicInfo.Topic, p.TopicInfo.Content, p.TopicInfo.GoldsPrice, p.TopicInfo.PointsPrice, this.LoginUser.Guid);
+							if (result.IsSuccess)
+								return RenderSuccessPage(result.Message);
 							else
-								return RenderWarningPage(lu.Message);
+								return RenderWarningPage(result.Message);
 						}
 						else {
-							var lu = wh.GetTopic(p.TopicInfo.Guid, null);
-							if (lu.IsSuccess) {
+							var result = bll.GetTopic(p.TopicInfo.Guid, null);
+							if (result.IsSuccess) {
 								//修改时限
 								int edtHours = this.Cfg.GetInt(SettingConfigValue.EditTimeHours);
-								if (lu.ResultModel.UserGuid != this.LoginUser.Guid || lu.ResultModel.PostTime.AddHours(edtHours) < DateTime.Now) {
+								if (result.ResultModel.UserGuid != this.LoginUser.Guid || result.ResultModel.PostTime.AddHours(edtHours) < DateTime.Now) {
 									//不属于此被户或已超过修改时限
 									return RenderWarningPage("此信息不属于您或已超过修改时限（" + edtHours + " 小时内可修改）");
 
 								}
 
-								var lu2 = wh.UpdateTopic(p.TopicInfo.Guid, p.TopicInfo.Topic, p.TopicInfo.Content, p.TopicInfo.GoldsPrice, p.TopicInfo.PointsPrice, this.LoginUser.Guid);
-								if (lu2.IsSuccess)
-									return RenderSuccessPage(lu2.Message, this.Paths.UserTopicPost(p.TopicInfo.Guid));
+								var updateResult = bll.UpdateTopic(p.TopicInfo.Guid, p.TopicInfo.Topic, p.TopicInfo.Content, p.TopicInfo.GoldsPrice, p.TopicInfo.PointsPrice, this.LoginUser.Guid);
+								if (updateResult.IsSuccess)
+									return RenderSuccessPage(updateResult.Message, this.Paths.UserTopicPost(p.TopicInfo.Guid));
 								else
-									return RenderWarningPage(lu2.Message);
+									return RenderWarningPage(updateResult.Message);
 
 							}
 							else
-								return RenderWarningPage(lu.Message);
+								return RenderWarningPage(result.Message);
 						}
 
 					}
@@ -344,12 +344,12 @@ namespace CaldaBex.Controllers {
 		[HttpPost]
 		public ActionResult TopicBuy(string guid) {
 			try {
-				using (BLLMessage wh = new BLLMessage()) {
-					var lu = wh.Buy(new Guid(guid), this.LoginUser.Guid);
-					if (lu.IsSuccess)
-						return RenderSuccessPage(lu.Message);
+				using (BLLMessage bll = new BLLMessage()) {
+					var result = bll.Buy(new Guid(guid), this.LoginUser.Guid);
+					if (result.IsSuccess)
+						return RenderSuccessPage(result.Message);
 					else
-						return RenderWarningPage(lu.Message);
+						return RenderWarningPage(result.Message);
 
 				}
 			} catch (Exception x) {
@@ -377,12 +377,12 @@ namespace CaldaBex.Controllers {
 
 
 				if (new ValidateCodeUtil().CheckCode(vc)) {
-					using (BLLMessage wh = new BLLMessage()) {
-						var lu = wh.InsertReview(new Guid(par), content, this.LoginUser.Guid);
-						if (lu.IsSuccess)
-							return RenderSuccessPage(lu.Message);
+					using (BLLMessage bll = new BLLMessage()) {
+						var result = bll.InsertReview(new Guid(par), content, this.LoginUser.Guid);
+						if (result.IsSuccess)
+							return RenderSuccessPage(result.Message);
 						else
-							return RenderWarningPage(lu.Message);
+							return RenderWarningPage(result.Message);
 					}
 				}
 				else
@@ -412,12 +412,12 @@ namespace CaldaBex.Controllers {
 
 
 				if (new ValidateCodeUtil().CheckCode(vc)) {
-					using (BLLMessage wh = new BLLMessage()) {
-						var lu = wh.InsertReview(new Guid(topicGuid), content, this.LoginUser.Guid);
-						if (lu.IsSuccess)
-							return Json(new { Message = lu.Message, IsSuccess = true });
+					using (BLLMessage bll = new BLLMessage()) {
+						var result = bll.InsertReview(new Guid(topicGuid), content, this.LoginUser.Guid);
+						if (result.IsSuccess)
+							return Json(new { Message = result.Message, IsSuccess = true });
 						else
-							return Json(new { Message = lu.Message, IsSuccess = false });
+							return Json(new { Message = result.Message, IsSuccess = false });
 					}
 				}
 				else

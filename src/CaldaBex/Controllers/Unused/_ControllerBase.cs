@@ -250,7 +250,7 @@ namespace CaldaBex.Controllers {
 		private ViewSwitch _switch;
 
 		private string _viewTitle;
-		private CacheUtil _chaeUtil;
+		private CacheUtil _cacheUtil;
 
 
 		/// <summary>
@@ -263,9 +263,9 @@ namespace CaldaBex.Controllers {
 			this._baseId = Guid.NewGuid().ToString("N");
 			this._title = this.SetTitle();
 			this._viewTitle = Cfg.GetString(SettingConfigValue.WebTitle);
-			this._chaeUtil = new CacheUtil();
+			this._cacheUtil = new CacheUtil();
 			this.ViewUtils = vUtils;
-			this.LoginUser = ( this._switch.IsLogin) ? this._chaeUtil.LoginUser():null;
+			this.LoginUser = ( this._switch.IsLogin) ? this._cacheUtil.LoginUser():null;
 
 		}
 
