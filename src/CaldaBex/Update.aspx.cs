@@ -49,7 +49,7 @@ namespace CaldaBex {
 
                         foreach(int item in needUp) {
 
-                            string[] sqlLines = System.IO.File.ReadAllLines(this.Server.MapPath("~/Data//Update/" + item + ".sql"));
+                            string[] sqlLines = System.IO.File.ReadAllLines(this.Server.MapPath("~/Data/Update/" + item + ".sql"));
 
                             using(var dbCxtTran = db.Database.BeginTransaction()) {
                                 try {
@@ -73,7 +73,7 @@ namespace CaldaBex {
                                         db.Database.ExecuteSqlCommand(batch.ToString());
                                     }
 
-                                    db.Database.ExecuteSqlCommand("UPDATE [TbSys] SET [Ver] = " + item + "");
+                                    db.Database.ExecuteSqlCommand("UPDATE [TbSys] SET [Ver] = " + item);
 
                                     dbCxtTran.Commit();
                                 } catch(Exception ex) {

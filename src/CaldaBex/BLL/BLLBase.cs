@@ -37,9 +37,6 @@ namespace CaldaBex.BLL
             }
             //相关地址
             Paths = new WebPaths();
-            
-            //Cookie读取
-            var cs = CookieUtil.Get(WebConfig.CookieKey);
         }
 
 

@@ -256,7 +256,7 @@ namespace CaldaBex.BLL
                 }
                 else
                 {
-                    topic = contentTxt.Substring(0, contentTxt.Length);
+                    topic = contentTxt;
                 }
             }
 
