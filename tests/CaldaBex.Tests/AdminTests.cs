@@ -10,7 +10,7 @@ using Xunit;
 
 namespace CaldaBex.Tests
 {
-    /// <summary>A1–A13: the admin area (AdminController, views Content/Admin/*).</summary>
+    /// <summary>The admin area (AdminController, views Content/Admin/*).</summary>
     public class AdminTests
     {
         const string Content = "这是一段足够长的主题内容，用来满足内容长度的要求。";
@@ -50,7 +50,7 @@ namespace CaldaBex.Tests
             Assert.Contains("成功保存了系统配置", (await admin.Post("/admin/setting", form)).Body);
 
         [Fact]
-        public async Task A1_AdminLoginAdmitsOnlyAdmins()
+        public async Task AdminLoginAdmitsOnlyAdmins()
         {
             var admin = await Site.Admin();
             var home = await admin.Get("/admin/topiclist");
@@ -75,7 +75,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A2_ClassAddEditDeleteAndRefusals()
+        public async Task ClassAddEditDeleteAndRefusals()
         {
             var admin = await Site.Admin();
             var local = Site.Unique("cls");
@@ -107,7 +107,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A3_TagAddEditDeleteFilterRefreshAndSystemTagsOfAClass()
+        public async Task TagAddEditDeleteFilterRefreshAndSystemTagsOfAClass()
         {
             var admin = await Site.Admin();
             var cls = await Site.NewClass(admin, Site.Unique("tagc"));
@@ -142,7 +142,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A4_LevelAddEditDeleteAndMemberGetsItByPostingPoints()
+        public async Task LevelAddEditDeleteAndMemberGetsItByPostingPoints()
         {
             var admin = await Site.Admin();
             var key = Site.Unique("lv");
@@ -180,7 +180,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A5_FilterWordSendsTopicsToReviewUntilDeleted()
+        public async Task FilterWordSendsTopicsToReviewUntilDeleted()
         {
             var admin = await Site.Admin();
             var word = "禁词" + Site.Unique("f");
@@ -214,7 +214,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A6_UserAddEditWithSwitchesAndFaceThenDeleteWithTopics()
+        public async Task UserAddEditWithSwitchesAndFaceThenDeleteWithTopics()
         {
             var admin = await Site.Admin();
             var name = Site.Unique("ua");
@@ -263,7 +263,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A7_SettingsAreShownSavedAndUsedByTheSite()
+        public async Task SettingsAreShownSavedAndUsedByTheSite()
         {
             var admin = await Site.Admin();
             var old = await SettingForm(admin);
@@ -297,7 +297,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A8_ThemeListAndSwitch()
+        public async Task ThemeListAndSwitch()
         {
             var admin = await Site.Admin();
             var folder = Site.Unique("Theme");
@@ -328,7 +328,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A9_HtmlBlocksAreEditedAndShownByNameInTheTheme()
+        public async Task HtmlBlocksAreEditedAndShownByNameInTheTheme()
         {
             var admin = await Site.Admin();
             var mark = Site.Unique("blk");
@@ -361,7 +361,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A10_TopicListFiltersAndBatchMoveVerifyDelete()
+        public async Task TopicListFiltersAndBatchMoveVerifyDelete()
         {
             var admin = await Site.Admin();
             var from = await Site.NewClass(admin, Site.Unique("tlc"));
@@ -394,7 +394,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A11_AdminPostsAndEditsTopic()
+        public async Task AdminPostsAndEditsTopic()
         {
             var admin = await Site.Admin();
             var local = Site.Unique("tpc");
@@ -419,7 +419,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A12_ExecuteSqlRunsAndCountsStatementsAndRefuses()
+        public async Task ExecuteSqlRunsAndCountsStatementsAndRefuses()
         {
             var admin = await Site.Admin();
             var local = Site.Unique("sqc");
@@ -440,7 +440,7 @@ namespace CaldaBex.Tests
         }
 
         [Fact]
-        public async Task A13_PageAddEditDeleteAndShownAtItsAddress()
+        public async Task PageAddEditDeleteAndShownAtItsAddress()
         {
             var admin = await Site.Admin();
             var local = Site.Unique("pg");

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace CaldaBex.Tests
 {
-    /// <summary>H1-H13 (HomeController) and E1-E2 (EtApiController).</summary>
+    /// <summary>The public pages (HomeController) and the remote posting API (EtApiController).</summary>
     public class PublicTests
     {
         const string Content = "这是一段足够长的主题内容，用来满足内容长度的要求。";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CaldaBex.Tests
 {
-    /// <summary>S1 Install.aspx and S2 Update.aspx.</summary>
+    /// <summary>Install.aspx and Update.aspx.</summary>
     public class SetupTests
     {
         [Fact]

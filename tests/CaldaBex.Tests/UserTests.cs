@@ -8,7 +8,7 @@ using Xunit;
 
 namespace CaldaBex.Tests
 {
-    /// <summary>U1–U8: the member centre (UserController, theme Default/User).</summary>
+    /// <summary>The member centre (UserController, theme Default/User).</summary>
     public class UserTests
     {
         static Dictionary<string, string> Form(params string[] kv)
