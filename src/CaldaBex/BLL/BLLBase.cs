@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using CaldaBex.Common;
-using CaldaBex.Common.Utils;
 
 namespace CaldaBex.BLL
 {
